@@ -1,0 +1,20 @@
+namespace Proxy.Net.Internal
+{
+    public static class PluginServices
+    {
+        private static int fNextID;
+
+        /// <summary>
+        /// IDs increase from 1. The lock makes the increment and the read atomic across threads.
+        /// </summary>
+        public static int GetNextID()
+        {
+            object obj = typeof(PluginServices);
+            lock (obj)
+            {
+                fNextID = fNextID +1;
+                return fNextID;
+            }
+        }
+    }
+}

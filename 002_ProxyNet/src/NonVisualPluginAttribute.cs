@@ -1,0 +1,9 @@
+namespace Proxy.Net
+{
+    /// <summary>
+    /// Tags a plugin class as non-visual.
+    /// </summary>
+    public class NonVisualPluginAttribute : PluginTypeAttribute
+    {
+    }
+}

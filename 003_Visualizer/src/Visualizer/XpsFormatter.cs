@@ -1,0 +1,194 @@
+using System;
+using System.IO;
+using System.Windows;
+using System.Xml;
+using PeldaLin;
+using System.Collections.Generic;
+
+namespace Visualizer
+{
+    class XpsFormatter
+    {
+        /// <summary>
+        /// Copies an XPS package to destFileName, rewriting each fixed page so only the elements
+        /// kept by DeletePictures remain.
+        /// </summary>
+        public static void FormatFile(string filename, string destFileName)
+        {
+            System.IO.FileInfo xmlFile = null;
+            System.IO.Packaging.Package packIn = null;
+            System.IO.Packaging.Package packOut = null;
+
+            // The source is copied to a temporary file first and read from there, so the source
+            // file itself is never opened.
+            string temp_file = System.IO.Path.GetTempFileName();
+            File.Copy(filename, temp_file, true);
+            try
+            {
+                // A single fixed scratch file in the temp folder holds each rewritten page before
+                // it is copied into the output part.
+                string xmlFileName = Path.Combine(Path.GetTempPath(), "xml.xml");
+                File.Create(xmlFileName).Close();
+                xmlFile = new FileInfo(xmlFileName);
+
+                string temp_dest_file_name = Path.GetFullPath(temp_file);
+                XpsWorkflow.CopyFile(temp_dest_file_name, destFileName);
+
+                packIn = System.IO.Packaging.Package.Open(temp_dest_file_name, FileMode.Open, FileAccess.Read, FileShare.Read);
+                packOut = System.IO.Packaging.Package.Open(destFileName, FileMode.OpenOrCreate);
+
+                System.IO.Packaging.PackagePartCollection parts1 = packIn.GetParts();
+                System.IO.Packaging.PackagePartCollection parts2 = packOut.GetParts();
+
+                IEnumerator<System.IO.Packaging.PackagePart> parts1Enumerator = parts1.GetEnumerator();
+                IEnumerator<System.IO.Packaging.PackagePart> parts2Enumerator = parts2.GetEnumerator();
+
+                // The two part lists are walked in step, so the copy must list its parts in the
+                // same order as the source for each page to land in the right output part.
+                while (parts1Enumerator.MoveNext())
+                {
+                    parts2Enumerator.MoveNext();
+
+                    System.IO.Packaging.PackagePart p1 = parts1Enumerator.Current;
+                    if (p1.ContentType == "application/vnd.ms-package.xps-fixedpage+xml")
+                    {
+                        System.IO.Packaging.PackagePart p2 = parts2Enumerator.Current;
+                        // FileMode.Create empties the output part before the rewritten page is
+                        // written into it.
+                        using (Stream st = p2.GetStream(FileMode.Create))
+                        {
+                            XmlReader rd = XmlReader.Create(p1.GetStream());
+                            FileStream fileWr = xmlFile.Create();
+                            XmlWriter wr = XmlWriter.Create(fileWr);
+
+                            DeletePictures(rd, wr);
+
+                            rd.Close();
+                            wr.Flush();
+                            wr.Close();
+                            fileWr.Flush();
+                            fileWr.Close();
+
+                            FileStream fileRd = xmlFile.Open(FileMode.Open);
+                            
+                            XpsWorkflow.CopyStream(fileRd, st);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Errors are shown to the user and not rethrown, so callers cannot tell a failed
+                // copy from a good one.
+                Dialog.ShowMessage(ex);
+
+            }
+            finally
+            {
+                if (xmlFile != null)
+                    xmlFile.Delete();
+                if (packIn != null)
+                    packIn.Close();
+                if (packOut != null)
+                    packOut.Close();
+            }
+        }
+
+        /// <summary>
+        /// Streams the page XML and keeps only FixedPage, canvases, resources, glyphs and
+        /// transforms; any other element with content is skipped whole, which drops pictures.
+        /// </summary>
+        private static void DeletePictures(XmlReader reader, XmlWriter writer)
+        {
+            while (reader.Read())
+            {
+                switch (reader.NodeType)
+                {
+                    case XmlNodeType.Element:
+
+                        if (reader.Name.Equals("FixedPage"))
+                        {
+                            // The root is written in the XPS namespace, and its own xmlns
+                            // attribute is skipped so it is not declared twice.
+                            writer.WriteStartElement(reader.Name, "http://schemas.microsoft.com/xps/2005/06");
+
+                            while (reader.MoveToNextAttribute())
+                            {
+                                if (!reader.Name.Equals("xmlns"))
+                                {
+                                    if (reader.Name.Contains(":"))
+                                    {
+                                        // Prefixed attributes keep their prefix and only the local
+                                        // part after the colon becomes the name.
+                                        writer.WriteAttributeString(
+                                            reader.Prefix,
+                                            reader.Name.Split(":".ToCharArray())[1],
+                                            null,
+                                            reader.Value);
+                                    }
+                                    else
+                                    {
+                                        writer.WriteAttributeString(reader.Name, reader.Value);
+                                    }
+                                }
+                            }
+                        }
+                        else if (
+                            reader.Name.Contains("Canvas") ||
+                            reader.Name.Equals("FixedPage.Resources"))
+                        {
+                            WriteElement(reader, writer);
+                        }
+                        else if (
+                            reader.Name.Equals("Glyphs") ||
+                            reader.Name.Equals("ResourceDictionary") ||
+                            reader.Name.Equals("MatrixTransform")
+                            )
+                        {
+                            // These elements get closed at once, since end tags are written only
+                            // for FixedPage and Canvas names.
+                            WriteElement(reader, writer);
+                            writer.WriteEndElement();
+                        }
+                        else if (!reader.IsEmptyElement)
+                        {
+                            // Reads past the element and its children without writing them.
+                            reader.ReadInnerXml();
+                        }
+                        break;
+                    case XmlNodeType.Text:
+                        writer.WriteString(reader.Value);
+                        break;
+                    case XmlNodeType.ProcessingInstruction:
+                        writer.WriteProcessingInstruction(reader.Name, reader.Value);
+                        break;
+                    case XmlNodeType.Comment:
+                        writer.WriteComment(reader.Value);
+                        break;
+                    case XmlNodeType.EndElement:
+                        if (reader.Name.Contains("FixedPage") ||
+                            reader.Name.Contains("Canvas"))
+                            writer.WriteEndElement();
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the start tag with only plain attributes; namespace declarations and prefixed
+        /// attributes are left out.
+        /// </summary>
+        private static void WriteElement(XmlReader reader, XmlWriter writer)
+        {
+            writer.WriteStartElement(reader.Name);
+
+            while (reader.MoveToNextAttribute())
+            {
+                if (!reader.Name.Contains("xmlns") && !reader.Name.Contains(":"))
+                {
+                    writer.WriteAttributeString(reader.Name, reader.Value);
+                }
+            }
+        }
+    }
+}
