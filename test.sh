@@ -2,11 +2,13 @@
 # Builds everything and runs all tests under Mono, with Xvfb for Windows Forms.
 set -euo pipefail
 cd "$(dirname "$0")"
+mkdir -p stubs/user32/bin
+gcc -shared -fPIC -O2 -Wall -o stubs/user32/bin/libuser32.so stubs/user32/user32.c -lX11
 dotnet build ProxyNet.slnx -c Release -nologo -v q
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 set +e
-xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll | tee /tmp/test-output.txt
+xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -noshadow | tee /tmp/test-output.txt
 status=${PIPESTATUS[0]}
 set -e
 sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\).*/\1 \2 \3/p' /tmp/test-output.txt |

@@ -42,6 +42,8 @@ namespace Tests
             Assert.Equal((int) inner.Handle, plugin.GetHandle());
             Assert.True(plugin.HandleKeyboardAccelerator('g'));
             Assert.Equal(1, inner.GoClicks);
+            Assert.True(plugin.ProcessTabKey(false));
+            Assert.True(inner.Last.Focused);
             form.Dispose();
         }
     }
