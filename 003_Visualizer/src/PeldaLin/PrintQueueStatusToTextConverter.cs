@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Printing;
 using System.Windows;
 using System.Windows.Data;
+using Visualizer.Properties;
 
 namespace PeldaLin
 {

@@ -13,8 +13,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Xps.Packaging;
 using PeldaLin;
-using XpsToImages;
-using Shrinker;
 using DifferenceEngine;
 using System.Windows.Threading;
 

@@ -13,8 +13,8 @@ namespace Visualizer
         private readonly TextNoteControl textNote;
 
         public TextNoteAdorner(DocumentPageView adornedElement, TextBlock textBlock, bool isReadOnly,
-                               HorizontalAlignment horizontalAlignment = HorizontalAlignment.Left,
-                               VerticalAlignment verticalAlignment = VerticalAlignment.Top, double rotationAngle = 0)
+                               HorizontalAlignment horizontalAlignment = Visualizer.HorizontalAlignment.Left,
+                               VerticalAlignment verticalAlignment = Visualizer.VerticalAlignment.Top, double rotationAngle = 0)
             : base(adornedElement)
         {
             // Without a paginator there is no page size, so no note is created and the adorner has

@@ -166,10 +166,10 @@ namespace Visualizer
             // 600, offset 10 and text width 100 gives left = 490.
             switch (horizontalAlignment)
             {
-                case HorizontalAlignment.Right:
+                case Visualizer.HorizontalAlignment.Right:
                     left = pageSize.Width - left - this.TextBlock.DesiredSize.Width;
                     break;
-                case HorizontalAlignment.Center:
+                case Visualizer.HorizontalAlignment.Center:
                     left = (pageSize.Width - this.TextBlock.DesiredSize.Width) / 2 - left;
                     break;
             }
@@ -178,10 +178,10 @@ namespace Visualizer
             // top = 380.
             switch (verticalAlignment)
             {
-                case VerticalAlignment.Bottom:
+                case Visualizer.VerticalAlignment.Bottom:
                     top = pageSize.Height - top - this.TextBlock.DesiredSize.Height;
                     break;
-                case VerticalAlignment.Center:
+                case Visualizer.VerticalAlignment.Center:
                     top = (pageSize.Height - this.TextBlock.DesiredSize.Height) / 2 - top;
                     break;
             }

@@ -8,6 +8,7 @@ using System.IO;
 using System.Printing;
 using System.Windows.Documents;
 using System.Windows.Xps;
+using System.Windows.Documents.Serialization;
 
 namespace Visualizer
 {
