@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using PeldaLin;
+using Visualizer.Properties;
 
 namespace Visualizer
 {

@@ -57,7 +57,10 @@ namespace Visualizer
 
             PageContentCollection pages = fds.References[0].GetDocument(true).Pages;
             if (pages.Count == 0)
+            {
+                XpsWorkflow.Close(doc);
                 return;
+            }
             using (XpsDocument brandNewDoc = new XpsDocument(outputfileName, FileAccess.ReadWrite))
             {
                 XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(brandNewDoc);
@@ -115,6 +118,7 @@ namespace Visualizer
                 brandNewDoc.Close();
                 XpsWorkflow.Close(brandNewDoc);
             }
+            XpsWorkflow.Close(doc);
         }
     }
 }
