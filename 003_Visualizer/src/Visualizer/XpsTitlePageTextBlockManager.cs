@@ -235,7 +235,8 @@ namespace Visualizer
 
 		/// <summary>
 		/// The XAML presentation namespace is made the default, so short fragments such as
-		/// &lt;TextBlock .../&gt; parse without declaring xmlns themselves.
+		/// &lt;TextBlock .../&gt; parse without declaring xmlns themselves. Its language is the one
+		/// set through SetCultureClass (GlobalVariables.CultureName).
 		/// </summary>
 		internal static object ParseTextNoteTextBlock(string textBlock)
 		{
@@ -246,7 +247,7 @@ namespace Visualizer
 			var namespaceManager = new XmlNamespaceManager(nameTable);
 			namespaceManager.AddNamespace(string.Empty,
 									 "http://schemas.microsoft.com/winfx/2006/xaml/presentation");
-			var context = new XmlParserContext(null, namespaceManager, null, XmlSpace.None);
+			var context = new XmlParserContext(null, namespaceManager, GlobalVariables.CultureName, XmlSpace.None);
 			var textBlockDataReader = XmlReader.Create(new StringReader(textBlock), null, context);
 			return XamlReader.Load(textBlockDataReader);
 		}
