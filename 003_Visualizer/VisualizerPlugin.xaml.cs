@@ -185,7 +185,9 @@ namespace Visualizer
 
         public void ClearXPS()
         {
-            ClearDocument();
+            pendingLoad = false;
+            if (annotationManager != null)
+                ClearDocument();
             Viewer.Clear();
             fileName = null;
         }
@@ -313,7 +315,8 @@ namespace Visualizer
 
         /// <summary>
         /// Rotates the page selected with the right mouse button and shows the file again; the
-        /// rotation counts as a change until the next save.
+        /// rotation counts as a change until the next save. The rotated file holds only the pages,
+        /// so the user's annotations and the text block positions are written into it again.
         /// </summary>
         public void RotateSelectedPage(bool clockwise)
         {
@@ -321,6 +324,8 @@ namespace Visualizer
                 return;
             string rotatedFile = Path.GetTempFileName();
             new XpsRotator().RotateAndSave(fileName, MainDoc.SelectedPageViewNumber, clockwise, rotatedFile);
+            annotationManager.Save(rotatedFile, true);
+            textBlockManager.Save(rotatedFile, true);
             Viewer.Clear();
             XpsWorkflow.CopyFile(rotatedFile, fileName);
             TempFileCleaner.ScheduleDeletion(rotatedFile);

@@ -320,6 +320,15 @@ namespace FullScreenIxletor
         {
             this.SaveAnnotations(this.CurrentVersionVisualizer.Print);
         }
+
+        /// <summary>
+        /// Rotates the page chosen with the right mouse button; the button's Tag says whether
+        /// clockwise.
+        /// </summary>
+        private void ButtonRotate_Click(object sender, RoutedEventArgs e)
+        {
+            this.CurrentVersionVisualizer.Rotate(Equals(((System.Windows.Controls.Button)sender).Tag, "True"));
+        }
 		
 		/// <summary>
 		/// Сохраняет изменения, внесенные в разметку, в базу данных.
