@@ -543,16 +543,23 @@ namespace Visualizer
         /// </summary>
         private void Fullscreen_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            IFullScreenData data = handler == null ? null : handler.GetFullScreenData();
-            if (data == null)
-                return;
-            var window = new FullScreenIxletor.MainWindow(data, login, fio, annotationsVisible, barCodeVisible, enableVersioning);
-            new WindowInteropHelper(window).Owner = WindowHandle;
-            window.ShowDialog();
-            AnnotationsVisible = window.ShowAnnotationsOnLoad;
-            SetBarCodeVisible(window.ShowBarcodeOnLoad);
-            if (fileName != null)
-                LoadFile(fileName, cacheFileName, readOnly);
+            try
+            {
+                IFullScreenData data = handler == null ? null : handler.GetFullScreenData();
+                if (data == null)
+                    return;
+                var window = new FullScreenIxletor.MainWindow(data, login, fio, annotationsVisible, barCodeVisible, enableVersioning);
+                new WindowInteropHelper(window).Owner = WindowHandle;
+                window.ShowDialog();
+                AnnotationsVisible = window.ShowAnnotationsOnLoad;
+                SetBarCodeVisible(window.ShowBarcodeOnLoad);
+                if (fileName != null)
+                    LoadFile(fileName, cacheFileName, readOnly);
+            }
+            catch (Exception ex)
+            {
+                Dialog.ShowMessage(ex);
+            }
         }
     }
 }
