@@ -8,7 +8,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Interop;
-using System.Windows.Threading;
 using System.Windows.Xps.Packaging;
 using PeldaLin;
 using Proxy.Net;
@@ -145,7 +144,7 @@ namespace Visualizer
         }
 
         /// <summary>
-        /// Shows the period in milliseconds for which a loaded page is first drawn from its cached
+        /// The period in milliseconds for which a loaded page is first drawn from its cached
         /// thumbnail; 0 turns the cache off.
         /// </summary>
         public void EnableCache(int period)
