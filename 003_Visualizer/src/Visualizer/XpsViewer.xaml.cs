@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -46,10 +47,16 @@ namespace Visualizer
             BusyOverlay.Visibility = Visibility.Collapsed;
         }
 
+        /// <summary>
+        /// Shows a temporary copy of the file: DocumentViewerEx owns the file it is given and
+        /// deletes it when it is cleared.
+        /// </summary>
         public void Load(string fileName)
         {
             waitingForPage = true;
-            MainDoc.FileName = fileName;
+            string copy = Path.GetTempFileName();
+            XpsWorkflow.CopyFile(fileName, copy);
+            MainDoc.FileName = copy;
         }
 
         public void Clear()
