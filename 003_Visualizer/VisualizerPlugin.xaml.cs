@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Interop;
@@ -41,6 +42,7 @@ namespace Visualizer
         private int cachePeriod;
         private Point textNotePosition;
         private DocumentPageView textNotePage;
+        private MenuItem redPencilMenuItem;
 
         public Plugin()
         {
@@ -51,6 +53,7 @@ namespace Visualizer
             Viewer.FirstPageShown += Viewer_FirstPageShown;
             MainDoc.StrokeAdded += (sender, e) => annotationManager.CreateRedPencilAnnotation(e.DocumentPageView, e.Stroke);
             MainDoc.PreviewMouseRightButtonDown += MainDoc_PreviewMouseRightButtonDown;
+            redPencilMenuItem.SetBinding(MenuItem.IsCheckedProperty, new Binding("IsRedPencilModeEnabled") { Source = MainDoc, Mode = BindingMode.TwoWay });
             CommandBindings.Add(new CommandBinding(AnnotationCommands.AddTextNote, AddTextNote_Executed, AddTextNote_CanExecute));
             CommandBindings.Add(new CommandBinding(VisualizerCommands.Fullscreen, Fullscreen_Executed));
         }
@@ -283,7 +286,8 @@ namespace Visualizer
         }
 
         /// <summary>
-        /// Signs the file as the login's signature request, then reads the signatures again.
+        /// Signs the file as the login's signature request, then reads the signatures again, so
+        /// that they are current when it returns.
         /// </summary>
         public void Sign()
         {
@@ -297,7 +301,7 @@ namespace Visualizer
             {
                 signatures.Close();
             }
-            LoadSignatures();
+            PublishSignatures(fileName, ReadSignatures(fileName, login, WindowHandle));
         }
 
         public bool HasTextBlock()
@@ -442,29 +446,39 @@ namespace Visualizer
             IntPtr windowHandle = WindowHandle;
             ThreadPool.QueueUserWorkItem(state =>
             {
-                List<SignatureInfo> signatures;
-                var reader = new XpsFileSignatures(windowHandle);
-                try
-                {
-                    reader.OpenFile(file, true);
-                    signatures = reader.GetSignatures(user);
-                    reader.Close();
-                }
-                catch (Exception)
-                {
-                    signatures = new List<SignatureInfo>();
-                }
-                Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    if (file != fileName)
-                        return;
-                    Signatures = signatures;
-                    if (handler != null)
-                        handler.OnSignaturesLoaded();
-                    if (SignaturesLoaded != null)
-                        SignaturesLoaded(this, EventArgs.Empty);
-                }));
+                List<SignatureInfo> signatures = ReadSignatures(file, user, windowHandle);
+                Dispatcher.BeginInvoke(new Action(() => PublishSignatures(file, signatures)));
             });
+        }
+
+        private static List<SignatureInfo> ReadSignatures(string file, string user, IntPtr windowHandle)
+        {
+            var reader = new XpsFileSignatures(windowHandle);
+            try
+            {
+                reader.OpenFile(file, true);
+                List<SignatureInfo> signatures = reader.GetSignatures(user);
+                reader.Close();
+                return signatures;
+            }
+            catch (Exception)
+            {
+                return new List<SignatureInfo>();
+            }
+        }
+
+        /// <summary>
+        /// Takes the signatures read from the file, unless another file has been loaded since.
+        /// </summary>
+        private void PublishSignatures(string file, List<SignatureInfo> signatures)
+        {
+            if (file != fileName)
+                return;
+            Signatures = signatures;
+            if (handler != null)
+                handler.OnSignaturesLoaded();
+            if (SignaturesLoaded != null)
+                SignaturesLoaded(this, EventArgs.Empty);
         }
 
         private void Viewer_FirstPageShown(object sender, GetPageCompletedEventArgs e)
@@ -507,9 +521,28 @@ namespace Visualizer
             }
         }
 
+        /// <summary>
+        /// Annotations can be made when they are shown, the file is not read-only and the
+        /// annotation manager can create them.
+        /// </summary>
+        private bool CanCreateAnnotation
+        {
+            get { return annotationManager != null && annotationsVisible && !readOnly && annotationManager.AnnotationCreationAvaliable; }
+        }
+
         private void AddTextNote_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = annotationManager != null && annotationsVisible && !readOnly && textNotePage != null && annotationManager.AnnotationCreationAvaliable;
+            e.CanExecute = CanCreateAnnotation && textNotePage != null;
+        }
+
+        private void Viewer_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            redPencilMenuItem.IsEnabled = CanCreateAnnotation;
+        }
+
+        private void RedPencilMenuItem_Initialized(object sender, EventArgs e)
+        {
+            redPencilMenuItem = (MenuItem)sender;
         }
 
         private void AddTextNote_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -529,14 +562,10 @@ namespace Visualizer
                 AnnotationsVisible = !annotationsVisible;
         }
 
-        private void RedPencilMenuItem_Click(object sender, RoutedEventArgs e)
-        {
-            MainDoc.IsRedPencilModeEnabled = ((MenuItem)sender).IsChecked;
-        }
-
         /// <summary>
         /// Opens the full-screen window over the host's documents. Where the handler gives no
         /// IFullScreenData (the full-screen window's own handler gives none), nothing opens.
+        /// Changes not yet saved are saved first, since the window opens the host's file.
         /// Afterwards the file is shown again, with the annotations and barcode as they were
         /// left there.
         /// </summary>
@@ -547,6 +576,8 @@ namespace Visualizer
                 IFullScreenData data = handler == null ? null : handler.GetFullScreenData();
                 if (data == null)
                     return;
+                if (IsDirty)
+                    SaveAnnotation();
                 var window = new FullScreenIxletor.MainWindow(data, login, fio, annotationsVisible, barCodeVisible, enableVersioning);
                 new WindowInteropHelper(window).Owner = WindowHandle;
                 window.ShowDialog();
