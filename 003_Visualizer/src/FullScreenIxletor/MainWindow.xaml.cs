@@ -74,6 +74,9 @@ namespace FullScreenIxletor
             this.PreviousVersionVisualizer.isVersioningEnabled = versioningEnabled;
 
             this.btProperty.IsChecked = Visualizer.Properties.Settings.Default.IsExtraPropertiesVisible;
+            // An unchanged (unchecked) state raises no event, so the panel is set here as well.
+            if (this.btProperty.IsChecked != true)
+                this.btProperty_CheckedChanges(this.btProperty, null);
         }
 
         private void ActionPreviewTimerTick(object sender, System.EventArgs e)
@@ -1074,6 +1077,9 @@ namespace FullScreenIxletor
             // A null IsChecked leaves the saved setting unchanged; the viewport resize waits for
             // ApplicationIdle so the properties panel has updated its layout first.
             if (btProperty.IsChecked != null) Visualizer.Properties.Settings.Default.IsExtraPropertiesVisible = (bool)btProperty.IsChecked;
+            Visibility extraInformation = btProperty.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+            this.CurrentVersionVisualizer.ExtraInformationVisibility = extraInformation;
+            this.PreviousVersionVisualizer.ExtraInformationVisibility = extraInformation;
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle,
              new System.Action(() =>
              {

@@ -288,6 +288,7 @@ namespace FullScreenIxletor
         public void SetBarcodeVisible(bool isBarcodeVisible)
         {
             MainDoc.SetBarCodeVisible(isBarcodeVisible);
+            BarcodeVisible = isBarcodeVisible;
         }
 
         public void Rotate(bool isClockwise)
