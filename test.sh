@@ -4,6 +4,8 @@ set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p stubs/user32/bin
 gcc -shared -fPIC -O2 -Wall -o stubs/user32/bin/libuser32.so stubs/user32/user32.c -lX11
+mkdir -p stubs/xpsrender/bin
+x86_64-w64-mingw32-gcc -shared -O2 -Wall -o stubs/xpsrender/bin/xpsrender.dll stubs/xpsrender/xpsrender.c
 dotnet build ProxyNet.slnx -c Release -nologo -v q
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
