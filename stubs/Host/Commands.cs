@@ -3,6 +3,7 @@
 namespace Host
 {
     using System;
+    using System.IO;
     using Proxy.Net.CrossPlatform;
     using Visualizer;
 
@@ -10,7 +11,7 @@ namespace Host
     {
         /// <summary>
         /// Answers false when the plug-in reports a failure, or is non-visual and has no interface
-        /// that the host knows.
+        /// that the host knows. File names are given to the plug-ins as full paths.
         /// </summary>
         public static bool Run(object plugin, string[] args, IntPtr windowHandle)
         {
@@ -23,31 +24,39 @@ namespace Host
                 return true;
             }
             if (plugin is IXpsFileSignatures)
-                return PrintSignatures((IXpsFileSignatures)plugin, args[0]);
+                return PrintSignatures((IXpsFileSignatures)plugin, Path.GetFullPath(args[0]));
             if (plugin is IXpsFileAnnotations)
-                return PrintAnnotations((IXpsFileAnnotations)plugin, args[0]);
+                return PrintAnnotations((IXpsFileAnnotations)plugin, Path.GetFullPath(args[0]));
             if (plugin is IXpsTitlePageTextBlockManager)
             {
                 var manager = (IXpsTitlePageTextBlockManager)plugin;
+                string file = Path.GetFullPath(args[0]);
                 if (args.Length > 1)
-                    manager.MoveTextBlockToPage(args[0], args[1]);
+                    manager.MoveTextBlockToPage(file, args[1]);
                 else
-                    manager.RemoveTextBlock(args[0]);
-                Console.WriteLine((args.Length > 1 ? "Text block moved to the page of " : "Text block removed from ") + args[0]);
+                    manager.RemoveTextBlock(file);
+                Console.WriteLine((args.Length > 1 ? "Text block moved to the page of " : "Text block removed from ") + file);
                 return true;
             }
             if (plugin is IVisualizerControl)
             {
                 var control = (IVisualizerControl)plugin;
-                control.Initialize(new HostDocuments(args, control, windowHandle), true);
+                var documents = new HostDocuments(args, control, windowHandle);
+                control.Initialize(documents, true);
                 control.SetLogin(Environment.UserName);
                 control.SetFio(Environment.UserName);
-                control.LoadFile(args[0], false);
+                string file = null;
+                if (!documents.GetFile(0, ref file))
+                {
+                    Console.WriteLine(documents.GetLastError());
+                    return false;
+                }
+                control.LoadFile(file, false);
                 return true;
             }
             if (plugin is ISimplifiedVisualizer)
             {
-                ((ISimplifiedVisualizer)plugin).LoadFile(args[0]);
+                ((ISimplifiedVisualizer)plugin).LoadFile(Path.GetFullPath(args[0]));
                 return true;
             }
             // A visual plug-in with no interface of its own is only shown.

@@ -1,6 +1,7 @@
 // Stand-in for the host application's document store, as the viewer plug-in and its full-screen
-// window see it: the XPS files named on the command line, one version each. Every answer is
-// computed from those files and from what the plug-in reports.
+// window see it: each argument is one document, its XPS files joined with commas: the current
+// version first, then the earlier ones, newest first. Every answer is computed from those files and
+// from what the plug-in reports.
 namespace Host
 {
     using System;
@@ -12,7 +13,7 @@ namespace Host
 
     public class HostDocuments : IVisualEventsHandler, IFullScreenData
     {
-        private readonly List<string> files;
+        private readonly List<string[]> documents;
         private readonly IVisualizerControl control;
         private readonly IntPtr windowHandle;
         private readonly Dictionary<int, DateTime> savesStarted = new Dictionary<int, DateTime>();
@@ -20,7 +21,7 @@ namespace Host
 
         public HostDocuments(IEnumerable<string> files, IVisualizerControl control, IntPtr windowHandle)
         {
-            this.files = files.Select(Path.GetFullPath).ToList();
+            this.documents = files.Select(document => document.Split(',').Select(Path.GetFullPath).ToArray()).ToList();
             this.control = control;
             this.windowHandle = windowHandle;
         }
@@ -83,17 +84,17 @@ namespace Host
 
         public bool GetBarCode(ref string barCode, ref double offsetX, ref double offsetY, ref HorizontalAlignment horizontalAlignment, ref VerticalAlignment verticalAlignment, ref double rotationAngle)
         {
-            return GetBarCode(0, 0, ref barCode, ref offsetX, ref offsetY, ref horizontalAlignment, ref verticalAlignment, ref rotationAngle);
+            return GetBarCode(0, documents[0].Length - 1, ref barCode, ref offsetX, ref offsetY, ref horizontalAlignment, ref verticalAlignment, ref rotationAngle);
         }
 
         public bool GetTextBlock(ref string textBlock)
         {
-            return GetTextBlock(0, 0, ref textBlock);
+            return GetTextBlock(0, documents[0].Length - 1, ref textBlock);
         }
 
         public void OnFileLoaded()
         {
-            Console.WriteLine("File shown: " + files[0]);
+            Console.WriteLine("File shown: " + documents[0][0]);
         }
 
         public void OnSignaturesLoaded()
@@ -103,7 +104,7 @@ namespace Host
 
         public int GetFileCount()
         {
-            return files.Count;
+            return documents.Count;
         }
 
         public int GetFileStartIndex()
@@ -113,42 +114,43 @@ namespace Host
 
         public bool GetFileInfo(int fileIndex, ref string name, ref bool readOnly)
         {
-            if (!Exists(fileIndex))
+            string file = Find(fileIndex);
+            if (file == null)
                 return false;
-            name = Path.GetFileName(files[fileIndex]);
-            readOnly = new FileInfo(files[fileIndex]).IsReadOnly;
+            name = Path.GetFileName(file);
+            readOnly = new FileInfo(file).IsReadOnly;
             return true;
         }
 
         public bool GetFile(int fileIndex, ref string filePath)
         {
-            if (!Exists(fileIndex))
-                return false;
-            filePath = files[fileIndex];
-            return true;
+            filePath = Find(fileIndex) ?? filePath;
+            return lastError.Length == 0;
         }
 
         public bool GetHistoryCount(int fileIndex, ref int historyCount)
         {
-            if (!Exists(fileIndex))
+            if (Find(fileIndex) == null)
                 return false;
-            historyCount = 1;
+            historyCount = documents[fileIndex].Length;
             return true;
         }
 
         public bool GetHistoryInfo(int fileIndex, int historyIndex, ref string fio, ref DateTime date, ref string reason)
         {
-            if (!Exists(fileIndex, historyIndex))
+            string file = Find(fileIndex, historyIndex);
+            if (file == null)
                 return false;
             fio = Environment.UserName;
-            date = File.GetLastWriteTime(files[fileIndex]);
-            reason = Path.GetFileName(files[fileIndex]);
+            date = File.GetLastWriteTime(file);
+            reason = Path.GetFileName(file);
             return true;
         }
 
         public bool GetHistoryFile(int fileIndex, int historyIndex, ref string filePath)
         {
-            return Exists(fileIndex, historyIndex) && GetFile(fileIndex, ref filePath);
+            filePath = Find(fileIndex, historyIndex) ?? filePath;
+            return lastError.Length == 0;
         }
 
         public void Refresh()
@@ -160,10 +162,11 @@ namespace Host
         /// </summary>
         public bool StartSaveFile(int fileIndex, ref bool wasChanged)
         {
-            if (!Exists(fileIndex))
+            string file = Find(fileIndex);
+            if (file == null)
                 return false;
             DateTime started;
-            DateTime written = File.GetLastWriteTime(files[fileIndex]);
+            DateTime written = File.GetLastWriteTime(file);
             wasChanged = savesStarted.TryGetValue(fileIndex, out started) && written > started;
             savesStarted[fileIndex] = written;
             return true;
@@ -171,31 +174,33 @@ namespace Host
 
         public bool FinishSaveFile(int fileIndex)
         {
-            if (!Exists(fileIndex))
+            string file = Find(fileIndex);
+            if (file == null)
                 return false;
-            savesStarted[fileIndex] = File.GetLastWriteTime(files[fileIndex]);
-            Console.WriteLine("Saved: " + files[fileIndex]);
+            savesStarted[fileIndex] = File.GetLastWriteTime(file);
+            Console.WriteLine("Saved: " + file);
             return true;
         }
 
         public bool CancelSaveFile(int fileIndex)
         {
-            return Exists(fileIndex);
+            return Find(fileIndex) != null;
         }
 
         public void OnDocumentSigned(int fileIndex, int signatureCount, int signedCount)
         {
-            Console.WriteLine("Signed: {0}, {1} of {2} signatures", files[fileIndex], signedCount, signatureCount);
+            Console.WriteLine("Signed: {0}, {1} of {2} signatures", documents[fileIndex][0], signedCount, signatureCount);
         }
 
         /// <summary>
-        /// The barcode is the file's name, at the top right of the title page.
+        /// The barcode is the version's file name, at the top right of the title page.
         /// </summary>
         public bool GetBarCode(int fileIndex, int historyIndex, ref string barCode, ref double offsetX, ref double offsetY, ref HorizontalAlignment horizontalAlignment, ref VerticalAlignment verticalAlignment, ref double rotationAngle)
         {
-            if (!Exists(fileIndex, historyIndex))
+            string file = Find(fileIndex, historyIndex);
+            if (file == null)
                 return false;
-            barCode = Path.GetFileNameWithoutExtension(files[fileIndex]).ToUpperInvariant();
+            barCode = Path.GetFileNameWithoutExtension(file).ToUpperInvariant();
             offsetX = 20;
             offsetY = 20;
             horizontalAlignment = HorizontalAlignment.Right;
@@ -205,23 +210,32 @@ namespace Host
         }
 
         /// <summary>
-        /// The text block names the file and the date it was written.
+        /// The text block names the version's file and the date it was written.
         /// </summary>
         public bool GetTextBlock(int fileIndex, int historyIndex, ref string textBlock)
         {
-            if (!Exists(fileIndex, historyIndex))
+            string file = Find(fileIndex, historyIndex);
+            if (file == null)
                 return false;
-            textBlock = "<TextBlock>" + SecurityElement.Escape(Path.GetFileName(files[fileIndex]) + ", " + File.GetLastWriteTime(files[fileIndex]).ToShortDateString()) + "</TextBlock>";
+            textBlock = "<TextBlock>" + SecurityElement.Escape(Path.GetFileName(file) + ", " + File.GetLastWriteTime(file).ToShortDateString()) + "</TextBlock>";
             return true;
         }
 
-        private bool Exists(int fileIndex, int historyIndex = 0)
+        /// <summary>
+        /// The file of a version of the document: history index count-1 (the default) is the
+        /// current one, the first file named, and 0 the last named. Null, with the reason in
+        /// lastError, when there is none.
+        /// </summary>
+        private string Find(int fileIndex, int? historyIndex = null)
         {
-            lastError = fileIndex < 0 || fileIndex >= files.Count ? "No document " + fileIndex
-                : historyIndex != 0 ? "No version " + historyIndex + " of " + files[fileIndex]
-                : !File.Exists(files[fileIndex]) ? "File not found: " + files[fileIndex]
+            string[] versions = fileIndex >= 0 && fileIndex < documents.Count ? documents[fileIndex] : null;
+            int version = versions == null ? -1 : versions.Length - 1 - (historyIndex ?? versions.Length - 1);
+            string file = version >= 0 && version < versions.Length ? versions[version] : null;
+            lastError = versions == null ? "No document " + fileIndex
+                : file == null ? "No version " + historyIndex + " of " + versions[0]
+                : !File.Exists(file) ? "File not found: " + file
                 : string.Empty;
-            return lastError.Length == 0;
+            return lastError.Length == 0 ? file : null;
         }
     }
 }

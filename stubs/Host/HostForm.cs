@@ -1,9 +1,15 @@
 // Stand-in for the host application's window: a visual plug-in is shown in a panel between two
-// host buttons, and Tab moves focus into the plug-in and back out of it (WM_TABOUTOFPLUGIN).
+// host buttons, and Tab moves focus into the plug-in and back out of it (WM_TABOUTOFPLUGIN). The
+// menu Calls, standing in for the host's toolbar, calls the plug-in's own methods.
 namespace Host
 {
     using System;
+    using System.Collections.Generic;
     using System.Drawing;
+    using System.Globalization;
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
     using Proxy.Net.CrossPlatform;
@@ -18,6 +24,7 @@ namespace Host
         private readonly Button before = new Button { Text = "Before", Dock = DockStyle.Top };
         private readonly PluginPanel panel = new PluginPanel { Dock = DockStyle.Fill };
         private readonly Button after = new Button { Text = "After", Dock = DockStyle.Bottom };
+        private readonly TextBox values = new TextBox { Dock = DockStyle.Top };
         private readonly WindowProcedure procedure;
 
         public HostForm(IHYCrossPlatformVisualPlugin plugin, string[] arguments)
@@ -28,6 +35,16 @@ namespace Host
             this.Controls.Add(this.panel);
             this.Controls.Add(this.before);
             this.Controls.Add(this.after);
+            var calls = new ToolStripMenuItem("Calls");
+            foreach (MethodInfo method in PluginMethods(plugin))
+                calls.DropDownItems.Add(method.ToString(), null, (sender, e) => this.Call(method));
+            if (calls.HasDropDownItems)
+            {
+                this.MainMenuStrip = new MenuStrip();
+                this.MainMenuStrip.Items.Add(calls);
+                this.Controls.Add(this.values);
+                this.Controls.Add(this.MainMenuStrip);
+            }
             this.procedure = this.PanelProcedure;
             this.panel.TabOut = this.TabOut;
             this.panel.Resize += (sender, e) => this.plugin.SetSize(this.panel.ClientSize.Width, this.panel.ClientSize.Height);
@@ -54,6 +71,59 @@ namespace Host
             if ((keyData == Keys.Tab && this.before.Focused) || (keyData == (Keys.Tab | Keys.Shift) && this.after.Focused))
                 return this.plugin.ProcessTabKey(keyData == Keys.Tab);
             return base.ProcessDialogKey(keyData);
+        }
+
+        /// <summary>
+        /// The methods of the plug-in's own interfaces (beside the framework's) and the other public
+        /// methods that its class declares, such as the wrappers' EnableCache.
+        /// </summary>
+        private static IEnumerable<MethodInfo> PluginMethods(object plugin)
+        {
+            Type type = plugin.GetType();
+            return type.GetInterfaces()
+                .Where(face => typeof(IHYCrossPlatformInterface).IsAssignableFrom(face) && !face.Name.StartsWith("IHYCrossPlatform"))
+                .SelectMany(face => face.GetMethods())
+                .Concat(type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                .Where(method => !method.IsSpecialName)
+                .GroupBy(method => method.ToString(), (name, same) => same.First());
+        }
+
+        /// <summary>
+        /// Calls the method with the box's (under the menu) comma-separated values, converted to its parameter types
+        /// (a file name to its full path), and prints its answer or the error's message.
+        /// </summary>
+        private void Call(MethodInfo method)
+        {
+            string[] texts = this.values.Text.Split(',');
+            try
+            {
+                object[] arguments = method.GetParameters().Select((parameter, i) => Convert(texts[i].Trim(), parameter)).ToArray();
+                object answer = method.Invoke(this.plugin, arguments);
+                Console.WriteLine(method.Name + ": " + (method.ReturnType == typeof(void) ? "done" : Describe(answer)));
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(method.Name + " failed: " + (ex is TargetInvocationException ? ex.InnerException.Message : ex.Message));
+            }
+        }
+
+        private static object Convert(string text, ParameterInfo parameter)
+        {
+            if (parameter.ParameterType == typeof(Guid))
+                return Guid.Parse(text);
+            if (parameter.Name == "fileName")
+                return Path.GetFullPath(text);
+            return System.Convert.ChangeType(text, parameter.ParameterType, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// A value is printed as it is, an object by its properties.
+        /// </summary>
+        private static string Describe(object answer)
+        {
+            if (answer == null || answer is IConvertible)
+                return answer == null ? "null" : answer.ToString();
+            return string.Join(", ", answer.GetType().GetProperties().Select(property => property.Name + " = " + property.GetValue(answer, null)));
         }
 
         private IntPtr PanelProcedure(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam)
