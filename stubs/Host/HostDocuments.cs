@@ -124,8 +124,10 @@ namespace Host
 
         public bool GetFile(int fileIndex, ref string filePath)
         {
-            filePath = Find(fileIndex) ?? filePath;
-            return lastError.Length == 0;
+            string file = Find(fileIndex);
+            if (file != null)
+                filePath = file;
+            return file != null;
         }
 
         public bool GetHistoryCount(int fileIndex, ref int historyCount)
@@ -149,8 +151,10 @@ namespace Host
 
         public bool GetHistoryFile(int fileIndex, int historyIndex, ref string filePath)
         {
-            filePath = Find(fileIndex, historyIndex) ?? filePath;
-            return lastError.Length == 0;
+            string file = Find(fileIndex, historyIndex);
+            if (file != null)
+                filePath = file;
+            return file != null;
         }
 
         public void Refresh()

@@ -89,8 +89,9 @@ namespace Host
         }
 
         /// <summary>
-        /// Calls the method with the box's (under the menu) comma-separated values, converted to its parameter types
-        /// (a file name to its full path), and prints its answer or the error's message.
+        /// Calls the method with the comma-separated values of the box under the menu, converted to
+        /// its parameter types (a file name to its full path), and prints its answer or the error's
+        /// message.
         /// </summary>
         private void Call(MethodInfo method)
         {
