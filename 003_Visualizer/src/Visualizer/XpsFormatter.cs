@@ -20,14 +20,14 @@ namespace Visualizer
             System.IO.Packaging.Package packOut = null;
 
             // The source is copied to a temporary file first and read from there, so the source
-            // file itself is never opened.
+            // file itself is never opened. The copy is deleted afterwards.
             string temp_file = System.IO.Path.GetTempFileName();
             File.Copy(filename, temp_file, true);
             try
             {
-                // A single fixed scratch file in the temp folder holds each rewritten page before
+                // A scratch file of this call in the temp folder holds each rewritten page before
                 // it is copied into the output part.
-                string xmlFileName = Path.Combine(Path.GetTempPath(), "xml.xml");
+                string xmlFileName = Path.GetTempFileName();
                 File.Create(xmlFileName).Close();
                 xmlFile = new FileInfo(xmlFileName);
 
@@ -72,6 +72,7 @@ namespace Visualizer
                             FileStream fileRd = xmlFile.Open(FileMode.Open);
                             
                             XpsWorkflow.CopyStream(fileRd, st);
+                            fileRd.Close();
                         }
                     }
                 }
@@ -89,6 +90,7 @@ namespace Visualizer
                     xmlFile.Delete();
                 if (packIn != null)
                     packIn.Close();
+                TempFileCleaner.ScheduleDeletion(temp_file);
                 if (packOut != null)
                     packOut.Close();
             }
@@ -137,7 +139,11 @@ namespace Visualizer
                             reader.Name.Contains("Canvas") ||
                             reader.Name.Equals("FixedPage.Resources"))
                         {
+                            // An empty element has no end tag to read, so it is closed here.
+                            var isEmptyElement = reader.IsEmptyElement;
                             WriteElement(reader, writer);
+                            if (isEmptyElement)
+                                writer.WriteEndElement();
                         }
                         else if (
                             reader.Name.Equals("Glyphs") ||
@@ -152,8 +158,10 @@ namespace Visualizer
                         }
                         else if (!reader.IsEmptyElement)
                         {
-                            // Reads past the element and its children without writing them.
-                            reader.ReadInnerXml();
+                            // Reads up to the element's end tag without writing its children;
+                            // the loop's next read moves past it.
+                            var depth = reader.Depth;
+                            while (reader.Read() && reader.Depth > depth) { }
                         }
                         break;
                     case XmlNodeType.Text:
