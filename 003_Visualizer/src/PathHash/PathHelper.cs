@@ -48,32 +48,37 @@ namespace PathHash
             XpsDocument xpsDocReader = new XpsDocument(fileName, FileAccess.Read);
             List<Path> pathList = new List<Path>();
             
-            var fixedDocs = xpsDocReader.FixedDocumentSequenceReader;
-
-            foreach (var fixedDoc in fixedDocs.FixedDocuments)
+            try
             {
-                foreach (var page in fixedDoc.FixedPages)
-                {
-                    if (page.PageNumber != pageNumber)
-                    {
-                        continue;
-                    }
-                    isDocPage = true;
-                    var resourceDictionaryEnumerator = page.ResourceDictionaries.GetEnumerator();
-                    if (resourceDictionaryEnumerator.MoveNext())
-                    {
-                        var resourceDict = resourceDictionaryEnumerator.Current;
-                        var staticDict = (ResourceDictionary)XamlReader.Load(resourceDict.GetStream());
+                var fixedDocs = xpsDocReader.FixedDocumentSequenceReader;
 
-                        pathList = GetPathListFromReader(page.XmlReader, staticDict, null);
+                foreach (var fixedDoc in fixedDocs.FixedDocuments)
+                {
+                    foreach (var page in fixedDoc.FixedPages)
+                    {
+                        if (page.PageNumber != pageNumber)
+                        {
+                            continue;
+                        }
+                        isDocPage = true;
+                        var resourceDictionaryEnumerator = page.ResourceDictionaries.GetEnumerator();
+                        if (resourceDictionaryEnumerator.MoveNext())
+                        {
+                            var resourceDict = resourceDictionaryEnumerator.Current;
+                            var staticDict = (ResourceDictionary)XamlReader.Load(resourceDict.GetStream());
+
+                            pathList = GetPathListFromReader(page.XmlReader, staticDict, null);
+                            break;
+                        }
+                        pathList = GetPathListFromReader(page.XmlReader, null, null);
                         break;
                     }
-                    pathList = GetPathListFromReader(page.XmlReader, null, null);
-                    break;
                 }
             }
-
-            xpsDocReader.Close();
+            finally
+            {
+                xpsDocReader.Close();
+            }
 
             // проверка на существование страницы с указанным идентификатором
             if (!isDocPage)
@@ -264,13 +269,16 @@ namespace PathHash
                                 {
                                     var data = reader.GetAttribute("Data");
                                     Path tempPath = null;
-                                    if (data.Contains("Resource"))
+                                    if (data != null && data.Contains("Resource"))
                                     {
                                         var key = data.Split(' ')[1];
                                         key = key.TrimEnd('}');
                                         var dataPath = (PathGeometry)staticDict[key];
                                         tempPath = GetElementFromReader(reader, key) as Path;
-                                        tempPath.Data = dataPath;
+                                        if (tempPath != null)
+                                        {
+                                            tempPath.Data = dataPath;
+                                        }
                                     }
                                     else
                                     {
@@ -297,6 +305,7 @@ namespace PathHash
                                 if (reader.Name.Equals("Canvas"))
                                 {
                                     var baseUri = reader.BaseURI;
+                                    var isEmptyCanvas = reader.IsEmptyElement;
                                     var buffer = new StringBuilder("<Canvas ");
                                     while (reader.MoveToNextAttribute())
                                     {
@@ -318,8 +327,11 @@ namespace PathHash
                                         canvas.RenderTransform = transformGroup;
                                     }
 
-                                    var pathList2 = GetPathListFromReader(reader, staticDict, canvas);
-                                    pathList.AddRange(pathList2);
+                                    if (!isEmptyCanvas)
+                                    {
+                                        var pathList2 = GetPathListFromReader(reader, staticDict, canvas);
+                                        pathList.AddRange(pathList2);
+                                    }
                                 }
 
                                 if (!reader.Name.Equals("Canvas.RenderTransform"))
