@@ -21,45 +21,44 @@ namespace PeldaLin
             if (stat == null)
                 return string.Empty;
 
-            // Each check compares for exact equality, so a combination of several status flags
-            // matches none of them and yields empty text.
-            if (stat.QueueStatus == PrintQueueStatus.PaperProblem)
+            // Each set problem flag adds its text, so a combination of flags shows all of them.
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.PaperProblem))
                 status = status + Resources.PaperProblem ;
 
-            if (stat.QueueStatus == PrintQueueStatus.NoToner)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.NoToner))
                 status = status +Resources.NoToner ;
 
-            if (stat.QueueStatus == PrintQueueStatus.DoorOpen)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.DoorOpen))
                 status = status +Resources.DoorOpen ;
 
-            if (stat.QueueStatus == PrintQueueStatus.Error)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.Error))
                 status = status +Resources.ErrorPrinter ;
 
-            if (stat.QueueStatus == PrintQueueStatus.NotAvailable)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.NotAvailable))
                 status = status + Resources.NotAvailable ;
 
-            if (stat.QueueStatus == PrintQueueStatus.Offline)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.Offline))
                 status = status +Resources.Offline ;
 
-            if (stat.QueueStatus == PrintQueueStatus.OutOfMemory)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.OutOfMemory))
                 status = status +Resources.OutOfMemory ;
 
-            if (stat.QueueStatus == PrintQueueStatus.PaperOut)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.PaperOut))
                 status = status +Resources.PaperOut ;
 
-            if (stat.QueueStatus == PrintQueueStatus.OutputBinFull)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.OutputBinFull))
                 status = status +Resources.OutputBinFull ;
 
-            if (stat.QueueStatus == PrintQueueStatus.PaperJam)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.PaperJam))
                 status = status +Resources.PaperJam ;
 
-            if (stat.QueueStatus == PrintQueueStatus.Paused)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.Paused))
                 status = status + Resources.Paused ;
 
-            if (stat.QueueStatus == PrintQueueStatus.TonerLow)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.TonerLow))
                 status = status +Resources.TonerLow ;
 
-            if (stat.QueueStatus == PrintQueueStatus.UserIntervention)
+            if (stat.QueueStatus.HasFlag(PrintQueueStatus.UserIntervention))
                 status = status + Resources.UserIntervention ;
 
             // None means no problem flag is set and is shown as ready.
