@@ -44,6 +44,10 @@ namespace Visualizer
 
       private int tilesRowCount;
 
+      private double tilesScale;
+
+      private readonly object removalLock = new object();
+
       private readonly Timer timerUpdate;
 
       private int ticks;
@@ -264,14 +268,18 @@ namespace Visualizer
          // Called on the UI thread, since the timer handler invokes UpdateTiles there.
          this.tilesManager.LoadPage(this.pageNum);
 
-         // A grid of another size means the page size changed; every existing child is queued for
-         // removal and all tiles reload.
-         if (this.tiles == null || this.tiles.Length !=
-             this.tilesColumnCount * this.tilesRowCount)
+         // A grid of another shape or another scale means the page size or zoom changed; every
+         // existing child is queued for removal and all tiles reload.
+         lock (this.removalLock)
          {
-            this.tiles = new Canvas[this.tilesColumnCount, this.tilesRowCount];
-            this.childrenToRemove =
-               this.Children.Cast<object>().Select(child => child as UIElement).ToList();
+            if (this.tiles == null || this.tiles.GetLength(0) != this.tilesColumnCount ||
+                this.tiles.GetLength(1) != this.tilesRowCount || Math.Abs(this.tilesScale - this.scale) > 0.01)
+            {
+               this.tiles = new Canvas[this.tilesColumnCount, this.tilesRowCount];
+               this.tilesScale = this.scale;
+               this.childrenToRemove =
+                  this.Children.Cast<object>().Select(child => child as UIElement).ToList();
+            }
          }
 
          var visibleTiles = this.GetVisibleTiles();
@@ -298,32 +306,35 @@ namespace Visualizer
 
          new System.Threading.Thread(() =>
             {
-               if (this.childrenToRemove.Count == 0)
+               lock (this.removalLock)
                {
-                  // Here row walks columns and col walks rows to match the [column, row] indexing.
-                  for (int row = 0; row < this.tilesColumnCount; row++)
+                  if (this.childrenToRemove.Count == 0)
                   {
-                     for (int col = 0; col < this.tilesRowCount; col++)
+                     // Here row walks columns and col walks rows to match the [column, row] indexing.
+                     for (int row = 0; row < this.tilesColumnCount; row++)
                      {
-                        var tile = this.tiles[row, col];
-
-                        var visualTop = col * TileDimension;
-                        var visualLeft = row * TileDimension;
-
-                        if (tile == null)
+                        for (int col = 0; col < this.tilesRowCount; col++)
                         {
-                           continue;
-                        }
+                           var tile = this.tiles[row, col];
 
-                        // Tiles kept within one tile below or right and two tiles above or left of
-                        // the viewport stay as a scroll buffer.
-                        if (visualTop > this.topOffset + this.fittableSize.Height + TileDimension ||
-                            visualTop < this.topOffset - TileDimension * 2 ||
-                            visualLeft > this.leftOffset + this.fittableSize.Width + TileDimension ||
-                            visualLeft < this.leftOffset - TileDimension * 2)
-                        {
-                           this.childrenToRemove.Add(tile);
-                           this.tiles[row, col] = null;
+                           var visualTop = col * TileDimension;
+                           var visualLeft = row * TileDimension;
+
+                           if (tile == null)
+                           {
+                              continue;
+                           }
+
+                           // Tiles kept within one tile below or right and two tiles above or left of
+                           // the viewport stay as a scroll buffer.
+                           if (visualTop > this.topOffset + this.fittableSize.Height + TileDimension ||
+                               visualTop < this.topOffset - TileDimension * 2 ||
+                               visualLeft > this.leftOffset + this.fittableSize.Width + TileDimension ||
+                               visualLeft < this.leftOffset - TileDimension * 2)
+                           {
+                              this.childrenToRemove.Add(tile);
+                              this.tiles[row, col] = null;
+                           }
                         }
                      }
                   }
@@ -331,16 +342,23 @@ namespace Visualizer
 
                // Removal waits until every queued load has finished, so old tiles are not removed
                // before new ones arrive.
-               System.Threading.WaitHandle.WaitAll(locks);
+               foreach (var waitLock in locks)
+               {
+                  waitLock.WaitOne();
+                  waitLock.Dispose();
+               }
 
                // SystemIdle runs the removal after pending UI work.
                this.Dispatcher.BeginInvoke(DispatcherPriority.SystemIdle, (Action)(() =>
                {
-                  foreach (var child in this.childrenToRemove)
+                  lock (this.removalLock)
                   {
-                     this.Children.Remove(child);
+                     foreach (var child in this.childrenToRemove)
+                     {
+                        this.Children.Remove(child);
+                     }
+                     childrenToRemove.Clear();
                   }
-                  childrenToRemove.Clear();
                }));
             })
             {IsBackground = true}.Start();
