@@ -122,6 +122,8 @@ namespace Visualizer
                     {
                         if (!pageView.IsLoaded && annotations.ContainsKey(pageView.PageNumber))
                         {
+                            // Removed first, so a page view waiting to load holds one handler.
+                            pageView.Loaded -= PageViewLoaded;
                             pageView.Loaded += PageViewLoaded;
                         }
                     }
@@ -641,7 +643,8 @@ namespace Visualizer
         }
 
         /// <summary>
-        /// Deletes every selected line, not only the one that raised the request.
+        /// Deletes every selected line, not only the one that raised the request, and empties the
+        /// selection.
         /// </summary>
         private void adornerRequestDeleteRedPencil(object sender, EventArgs e)
         {
@@ -650,6 +653,7 @@ namespace Visualizer
                 DeleteLineFromAnnotation(selectedRedPencilLineAdorner.Annotation, selectedRedPencilLineAdorner.Path.Data);
                 layer.Remove(selectedRedPencilLineAdorner);    
             }
+            selectedRedPencilLineAdorners.Clear();
         }
 
         /// <summary>

@@ -877,7 +877,11 @@ namespace Visualizer
             foreach (DocumentPageView documentPageView in this.PageViews)
             {
                 if (!documentPageView.IsLoaded)
+                {
+                    // Removed first, so a page view waiting to load holds one handler.
+                    documentPageView.Loaded -= DocumentPageViewLoaded;
                     documentPageView.Loaded += DocumentPageViewLoaded;
+                }
             }
 
             if (this.PageViews.Count == 0)
@@ -1187,13 +1191,14 @@ namespace Visualizer
             newHorizontalOffset = horizontalOffset;
             this.Dispatcher.Hooks.OperationPosted += dispatcherHook;
             // When the new zoom equals the current one, no scale operation is posted and the hook
-            // never fires, so the offsets are applied directly. The hook then stays attached until
-            // the next scale operation is posted.
+            // never fires, so the offsets are applied directly and the flag and hook are cleared.
             if (Zoom == scale)
             {
                 // Если новое значение = старому, то DispatcherHook не срабатывает
                 VerticalOffset = verticalOffset;
                 HorizontalOffset = horizontalOffset;
+                isSetScaleOnly = false;
+                this.Dispatcher.Hooks.OperationPosted -= dispatcherHook;
             }
             Zoom = scale;
         }

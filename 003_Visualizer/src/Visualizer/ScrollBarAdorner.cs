@@ -49,6 +49,7 @@ namespace Visualizer
                 canvas.Children.Add(rectangleToAdd);
             }
 
+            adornedElement.IsVisibleChanged -= ScrollBarAdornerIsVisibleChanged;
             adornedElement.IsVisibleChanged += ScrollBarAdornerIsVisibleChanged;
             canvas.Visibility = (AdornedElement as ScrollBar).Visibility;
         }

@@ -344,6 +344,7 @@ namespace Visualizer
 				// is already loaded, CheckPageViews handles it instead.
 				if (!pageView.IsLoaded && pageView.PageNumber == 0)
 				{
+					pageView.Loaded -= new RoutedEventHandler(PageViewLoaded);
 					pageView.Loaded += new RoutedEventHandler(PageViewLoaded);
 					return;
 				}
