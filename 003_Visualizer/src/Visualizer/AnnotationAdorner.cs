@@ -237,14 +237,16 @@ namespace Visualizer
         private void stickerIsSelectedChanged(object sender, EventArgs e)
         {
             var annotationSticker = sender as AnnotationSticker;
+            // An adorner has no logical parent; its visual parent is the adorner layer.
+            var parent = VisualTreeHelper.GetParent(this);
             // Selecting one sticker clears every other AnnotationAdorner in the same parent, so at
             // most one note stays selected; clearing a selection does nothing to the siblings.
-            if (annotationSticker.IsSelected && this.Parent != null)
+            if (annotationSticker.IsSelected && parent != null)
             {
                 // Iterate through the siblings to deselect them all.
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(this.Parent); i++)
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
                 {
-                    var childAdorner = VisualTreeHelper.GetChild(this.Parent, i) as AnnotationAdorner;
+                    var childAdorner = VisualTreeHelper.GetChild(parent, i) as AnnotationAdorner;
                     if (childAdorner != this && childAdorner != null)
                     {
                         childAdorner.Deselect();

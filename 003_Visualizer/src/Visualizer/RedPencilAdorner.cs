@@ -32,8 +32,8 @@ namespace Visualizer
       {
          var documentPageView = adornedElement as DocumentPageView;
 
-         // Non-page elements leave inkCanvas null; the later overrides assume it exists.
-         if (adornedElement == null || documentPageView.DocumentPaginator == null)
+         // Non-page elements leave inkCanvas null; the adorner then has no child.
+         if (documentPageView == null || documentPageView.DocumentPaginator == null)
          {
             return;
          }
@@ -149,7 +149,7 @@ namespace Visualizer
          // the page's origin.
          point = this.AdornedElement.TranslatePoint(point, this.AdornedElement);
 
-         this.inkCanvas.Arrange(new Rect(point, inkCanvas.DesiredSize));
+         this.inkCanvas?.Arrange(new Rect(point, inkCanvas.DesiredSize));
 
          return finalSize;
       }
@@ -157,6 +157,11 @@ namespace Visualizer
       protected override void OnRender(DrawingContext drawingContext)
       {
          // Sized here rather than in measure, so the canvas follows the page's last rendered size.
+         if (inkCanvas == null)
+         {
+            return;
+         }
+
          inkCanvas.Width = this.AdornedElement.RenderSize.Width;
          inkCanvas.Height = AdornedElement.RenderSize.Height;
       }
@@ -172,11 +177,11 @@ namespace Visualizer
       }
 
       /// <summary>
-      /// Always one child, the InkCanvas.
+      /// One child, the InkCanvas, when there is one.
       /// </summary>
       protected override int VisualChildrenCount
       {
-         get { return 1; }
+         get { return inkCanvas == null ? 0 : 1; }
       }
    }
 }

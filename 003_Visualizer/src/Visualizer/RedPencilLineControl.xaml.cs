@@ -219,7 +219,8 @@ namespace Visualizer
 			var controlTemplate = pathThumb.Template;
 
 			var container = (Grid)controlTemplate.FindName("PART_RedPenilContainer", pathThumb);
-			if (container == null)
+			// The parts are built once: by Select before Loaded, or by the first Loaded.
+			if (container == null || extraPath != null)
 			{
 				return;
 			}

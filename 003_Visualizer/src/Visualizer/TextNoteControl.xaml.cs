@@ -144,16 +144,19 @@ namespace Visualizer
             if (e.HorizontalChange == 0 && e.VerticalChange == 0)
                 return;
 
-            if (PositioningComplete != null)
+            if ((PositioningComplete != null) && !IsReadOnly)
                 PositioningComplete(this, EventArgs.Empty);
         }
 
         /// <summary>
         /// The TextBlock can only go in once the template exists, which is why this waits for
-        /// Loaded.
+        /// Loaded. It goes in once; a later Loaded finds it placed already.
         /// </summary>
         private void UserControlLoaded(object sender, RoutedEventArgs e)
         {
+            if (VisualTreeHelper.GetParent(TextBlock) != null)
+                return;
+
             var container = (Grid)textNoteThumb.Template.FindName("PART_TextBlockContainer", textNoteThumb);
             container.Children.Add(TextBlock);
             // Measuring against the page gives DesiredSize for the alignment sums below.
