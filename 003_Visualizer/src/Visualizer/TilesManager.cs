@@ -170,7 +170,6 @@ namespace Visualizer
                     }
                     // Stride is 4 * width bytes, matching the buffer layout filled above.
                     var source = BitmapSource.Create(width, height, 96, 96, System.Windows.Media.PixelFormats.Pbgra32, null, buffer, 4 * width);
-                    pinnedBuffer.Free();
                     // Freezing lets the bitmap be used on a thread other than the one that made
                     // it.
                     source.Freeze();
@@ -178,6 +177,7 @@ namespace Visualizer
                 }
                 finally
                 {
+                    pinnedBuffer.Free();
                     pinnedErrorBuffer.Free();
                 }
             }

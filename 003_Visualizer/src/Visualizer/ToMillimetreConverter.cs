@@ -12,8 +12,8 @@ namespace Visualizer
             try
             {
                 // Pixels at 96 per inch to millimetres at 25.4 per inch: 96 becomes 25.4 and
-                // rounds to "25". A value that is not a boxed double yields "0".
-                return Math.Round((double)value / 96.0 * 25.4).ToString("f0");
+                // rounds to "25". A value that is not a number yields "0".
+                return Math.Round(System.Convert.ToDouble(value) / 96.0 * 25.4).ToString("f0");
             }
             catch (Exception)
             {
@@ -26,8 +26,9 @@ namespace Visualizer
             int result = 0;
             try
             {
-                // Text that does not parse as a base-10 integer becomes 0.
-                result = System.Convert.ToInt32((string)value, 10);
+                // Millimetres back to pixels: "25" becomes 94. Text that does not parse as a
+                // base-10 integer becomes 0.
+                result = (int)Math.Round(System.Convert.ToInt32((string)value, 10) / 25.4 * 96.0);
             }
             catch (Exception)
             {

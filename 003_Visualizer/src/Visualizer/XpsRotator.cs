@@ -99,11 +99,10 @@ namespace Visualizer
                     ContainerVisual rotated = new ContainerVisual();
                     rotated.Children.Add(fp);
                     PrintTicket pt = new PrintTicket();
-                    pt.PageOrientation = w > h
-                                                ? PageOrientation.Portrait
-                                                : PageOrientation.Landscape;
-                    // The rotated page swaps its media width and height to match its new
-                    // orientation.
+                    // The rotated page swaps its media width and height, and so its orientation.
+                    pt.PageOrientation = (isTheSamePage ? h > w : w > h)
+                                                ? PageOrientation.Landscape
+                                                : PageOrientation.Portrait;
                     pt.PageMediaSize = isTheSamePage ? new PageMediaSize(h, w) : new PageMediaSize(w, h);
                     if (isTheSamePage)
                     {

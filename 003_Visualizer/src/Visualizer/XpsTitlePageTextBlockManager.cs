@@ -168,7 +168,7 @@ namespace Visualizer
 								var printTicket = new PrintTicket();
 								// PageMediaSize keeps the source page's own width and height, so
 								// each copied page keeps its size in the new document.
-								printTicket.PageOrientation = fixedPage.Width > fixedPage.Height ? PageOrientation.Portrait : PageOrientation.Landscape;
+								printTicket.PageOrientation = fixedPage.Width > fixedPage.Height ? PageOrientation.Landscape : PageOrientation.Portrait;
 								printTicket.PageMediaSize = new PageMediaSize(fixedPage.Width, fixedPage.Height);
 								targetWriterCollator.Write(containerVisual, printTicket);
 							}
