@@ -89,7 +89,8 @@ namespace FullScreenIxletor
         {
             this.BorderDocument.Visibility = Visibility.Visible;
             this.BorderDocumentGrid.Visibility = Visibility.Visible;
-            if (this.isDocumentListLoaded) return;
+            // While the loader still runs, the list it fills is kept.
+            if (this.isDocumentListLoaded || (this.backgroundThread != null && this.backgroundThread.IsAlive)) return;
             try
             {
                 var items = new System.Collections.ObjectModel.ObservableCollection<DocumentItem>();
@@ -204,8 +205,8 @@ namespace FullScreenIxletor
                 catch (System.Exception) { }
             }
 
-            // Set only after all items are processed, so opening the list again while loading adds
-            // nothing new.
+            // Set only after all items are processed; while loading, the running thread keeps the
+            // list from being built again.
             this.isDocumentListLoaded = true;
         }
 
@@ -580,18 +581,21 @@ namespace FullScreenIxletor
             this.CurrentVersionVisualizer.CurrentHistoryIndex = historyCount - 1;
             RefreshNavigationButtons();
 
+            // The flag is reset so LoadCompareDocument does not skip loading for the newly opened
+            // document, now or when compare is turned on later.
+            isPrevVersionLoaded = false;
             try
             {
                 if (this.PreviousVersionVisualizer != null && btCompare.IsChecked != null)
                     if (btCompare.IsChecked.Value)
                     {
-                        // The flag is reset so LoadCompareDocument does not skip loading for the
-                        // newly opened document.
-                        isPrevVersionLoaded = false;
                         LoadCompareDocument();
                     }
             }
-            catch (System.Exception) { }
+            catch (System.Exception ex)
+            {
+                Dialog.ShowMessage(ex, null);
+            }
 
             if (_documentsState[currentFileIndex] == null)
             {
@@ -900,6 +904,10 @@ namespace FullScreenIxletor
                                          MainWindow.SyncScroll(sender as VisualizerControl,
                                                        (sender as VisualizerControl) == this.CurrentVersionVisualizer ? this.PreviousVersionVisualizer : this.CurrentVersionVisualizer);
                                      }));
+            }
+            else
+            {
+                isZooming = false;
             }
         }
 

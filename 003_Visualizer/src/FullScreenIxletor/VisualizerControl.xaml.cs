@@ -360,7 +360,7 @@ namespace FullScreenIxletor
 
             var source = resourceGrid.Resources["versionsCollectionView"] as CollectionViewSource;
             if (source != null)
-                source.Source = historyItems;
+                source.Source = this.historyItems;
         }
 
         /// <summary>Заполняем закладку для подписей по умолчанию</summary>
