@@ -311,9 +311,10 @@ namespace Visualizer
                   if (this.childrenToRemove.Count == 0)
                   {
                      // Here row walks columns and col walks rows to match the [column, row] indexing.
-                     for (int row = 0; row < this.tilesColumnCount; row++)
+                     // The bounds are the array's own, since the counts may change meanwhile.
+                     for (int row = 0; row < this.tiles.GetLength(0); row++)
                      {
-                        for (int col = 0; col < this.tilesRowCount; col++)
+                        for (int col = 0; col < this.tiles.GetLength(1); col++)
                         {
                            var tile = this.tiles[row, col];
 
