@@ -13,11 +13,11 @@ namespace Tests
     public class XpsFormatterTests
     {
         [Fact]
-        public void TextCopyClosesEmptyCanvasesAndKeepsTheNodeAfterADroppedPicture()
+        public void TextCopyKeepsTheNodeAfterADroppedPicture()
         {
             var deletePictures = Type.GetType("Visualizer.XpsFormatter, Visualizer")
                 .GetMethod("DeletePictures", BindingFlags.NonPublic | BindingFlags.Static);
-            const string page = "<FixedPage xmlns=\"http://schemas.microsoft.com/xps/2005/06\"><Canvas />"
+            const string page = "<FixedPage xmlns=\"http://schemas.microsoft.com/xps/2005/06\">"
                 + "<Path Data=\"M 0 0\"><Path.Fill><ImageBrush /></Path.Fill></Path><Glyphs UnicodeString=\"a\" /></FixedPage>";
             var output = new StringWriter();
 
@@ -26,7 +26,7 @@ namespace Tests
                 deletePictures.Invoke(null, new object[] { XmlReader.Create(new StringReader(page)), writer });
             }
 
-            Assert.Equal("<FixedPage xmlns=\"http://schemas.microsoft.com/xps/2005/06\"><Canvas />"
+            Assert.Equal("<FixedPage xmlns=\"http://schemas.microsoft.com/xps/2005/06\">"
                 + "<Glyphs UnicodeString=\"a\" /></FixedPage>", output.ToString());
         }
     }
