@@ -144,7 +144,7 @@ namespace Visualizer
             if (e.HorizontalChange == 0 && e.VerticalChange == 0)
                 return;
 
-            if ((PositioningComplete != null) && !IsReadOnly)
+            if (PositioningComplete != null && !IsReadOnly)
                 PositioningComplete(this, EventArgs.Empty);
         }
 
