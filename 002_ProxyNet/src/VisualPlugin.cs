@@ -42,7 +42,7 @@ namespace Proxy.Net
             {
                 return aControl.SelectNextControl(activeControl, aForward, aTabStopOnly, aNested, aWrap);
             }
-            return (!(this.ChildSelectNextControl(activeControl as ContainerControl, aForward, aTabStopOnly, aNested, aWrap)) ? aControl.SelectNextControl(activeControl, aForward, aTabStopOnly, aNested, aWrap) : true);
+            return this.ChildSelectNextControl(activeControl as ContainerControl, aForward, aTabStopOnly, aNested, aWrap) || aControl.SelectNextControl(activeControl, aForward, aTabStopOnly, aNested, aWrap);
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace Proxy.Net
             {
                 return this.SelectNextControl(activeControl, aForward, true, true, false);
             }
-            return (!(this.ChildSelectNextControl(activeControl as ContainerControl, aForward, true, true, false)) ? this.SelectNextControl(activeControl, aForward, true, true, false) : true);
+            return this.ChildSelectNextControl(activeControl as ContainerControl, aForward, true, true, false) || this.SelectNextControl(activeControl, aForward, true, true, false);
         }
 
         /// <summary>
@@ -97,9 +97,9 @@ namespace Proxy.Net
         /// </summary>
         protected override bool ProcessKeyPreview(ref Message m)
         {
-            if ((this.fUnmanagedHost && (m.Msg == 0x100)) && (((int)m.WParam) == 9))
+            if ((this.fUnmanagedHost && (m.Msg == WM_KEYDOWN)) && (((int)m.WParam) == VK_TAB))
             {
-                return this.ProcessTabKeyPreview(UnsafeNativeMethods.GetKeyState(0x10) >= 0);
+                return this.ProcessTabKeyPreview(UnsafeNativeMethods.GetKeyState(VK_SHIFT) >= 0);
             }
             return base.ProcessKeyPreview(ref m);
         }
@@ -111,7 +111,7 @@ namespace Proxy.Net
             {
                 // wParam is 1 for forward and 0 for backward; the parent's reply is treated as
                 // handled only when it equals 1.
-                flag = UnsafeNativeMethods.SendMessage(this.fParentHandle, 0x401, !aForward ? 0 : 1, 0) == 1;
+                flag = UnsafeNativeMethods.SendMessage(this.fParentHandle, WM_TABOUTOFPLUGIN, aForward ? 1 : 0, 0) == 1;
             }
             return flag;
         }
