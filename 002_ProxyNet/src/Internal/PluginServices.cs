@@ -9,10 +9,9 @@ namespace Proxy.Net.Internal
         /// </summary>
         public static int GetNextID()
         {
-            object obj = typeof(PluginServices);
-            lock (obj)
+            lock (typeof(PluginServices))
             {
-                fNextID = fNextID +1;
+                fNextID++;
                 return fNextID;
             }
         }
