@@ -19,9 +19,9 @@ namespace Proxy.Net.WPF
     {
         private System.Windows.Forms.Integration.ElementHost fWinformHost;
         /// <summary>
-        /// Fade length in milliseconds: 0xfa is 250 ms.
+        /// Fade length in milliseconds.
         /// </summary>
-        private int p_FadeDuration = 0xfa;
+        private int p_FadeDuration = 250;
         private bool p_FadeOnShow = true;
         /// <summary>
         /// Each instance takes the next number from the process-wide counter, starting at 1.
@@ -39,7 +39,7 @@ namespace Proxy.Net.WPF
         /// Runs when the fade-out ends; it detaches the host only once opacity has reached 0, so
         /// the control never disappears in the middle of the fade.
         /// </summary>
-        private void OnFadeInCompleted(object sender, EventArgs e)
+        private void OnFadeOutCompleted(object sender, EventArgs e)
         {
             this.fWinformHost.Hide();
             this.fWinformHost.Parent = null;
@@ -209,9 +209,9 @@ namespace Proxy.Net.WPF
             {
                 if (this.p_FadeOnShow)
                 {
-                    // Fades from 1 to 0; fVisible stays true until OnFadeInCompleted runs.
+                    // Fades from 1 to 0; fVisible stays true until OnFadeOutCompleted runs.
                     System.Windows.Media.Animation.DoubleAnimation animation = new System.Windows.Media.Animation.DoubleAnimation(1.0, 0.0, new Duration(new TimeSpan(0, 0, 0, 0, this.p_FadeDuration)));
-                    animation.Completed += new EventHandler(this.OnFadeInCompleted);
+                    animation.Completed += new EventHandler(this.OnFadeOutCompleted);
                     this.BeginAnimation(OpacityProperty, animation);
                 }
                 else
