@@ -3,7 +3,6 @@ namespace Proxy.Net
     using Proxy.Net.CrossPlatform;
     using System.Collections.Specialized;
     using System.ComponentModel;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Module-level controller that gives access to the host and to the host parameters.

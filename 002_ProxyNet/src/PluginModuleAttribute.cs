@@ -1,9 +1,6 @@
 namespace Proxy.Net
 {
     using System;
-    using System.ComponentModel.Design;
-    using System.Drawing.Design;
-    using System.Drawing.Imaging;
 
     /// <summary>
     /// Name and version describing a plugin module; both stay null unless they are set.

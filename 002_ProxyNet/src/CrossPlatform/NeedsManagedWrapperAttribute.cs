@@ -1,8 +1,6 @@
 namespace Proxy.Net.CrossPlatform
 {
     using System;
-    using System.Drawing.Design;
-    using System.Drawing.Imaging;
 
     /// <summary>
     /// Names the managed wrapper type that a plugin class should be hosted through.

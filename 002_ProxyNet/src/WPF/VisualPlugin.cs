@@ -3,11 +3,9 @@ namespace Proxy.Net.WPF
     using Proxy.Net;
     using Proxy.Net.CrossPlatform;
     using Proxy.Net.Internal;
-    using Proxy.Net.WPF;
     using Proxy.Net.WPF.Internal;
     using System;
     using System.Windows;
-    using System.Windows.Automation.Peers;
     using System.Windows.Controls;
 
     /// <summary>
