@@ -106,14 +106,14 @@ namespace Proxy.Net
 
         private bool ProcessTabKeyPreview(bool aForward)
         {
-            bool flag = this.DoSelectNextChild(aForward);
-            if (this.fUnmanagedHost && !flag)
+            bool handled = this.DoSelectNextChild(aForward);
+            if (this.fUnmanagedHost && !handled)
             {
                 // wParam is 1 for forward and 0 for backward; the parent's reply is treated as
                 // handled only when it equals 1.
-                flag = UnsafeNativeMethods.SendMessage(this.fParentHandle, WM_TABOUTOFPLUGIN, aForward ? 1 : 0, 0) == 1;
+                handled = UnsafeNativeMethods.SendMessage(this.fParentHandle, WM_TABOUTOFPLUGIN, aForward ? 1 : 0, 0) == 1;
             }
-            return flag;
+            return handled;
         }
 
         /// <summary>
