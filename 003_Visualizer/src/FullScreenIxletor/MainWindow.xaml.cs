@@ -379,8 +379,8 @@ namespace FullScreenIxletor
 			{
 				// The save is bracketed as Start, then SaveData, then Finish; any failure cancels
 				// it so the file is not left in the save state.
-				bool canSave = false;
-				if (!this.dataInterface.StartSaveFile(this.currentFileIndex, ref canSave))
+				bool wasChanged = false;
+				if (!this.dataInterface.StartSaveFile(this.currentFileIndex, ref wasChanged))
 				{
 					// Если блокировка не получена, определяем последнюю причину ошибки и генерируем исключение
 					string error = this.dataInterface.GetLastError();
@@ -646,7 +646,7 @@ namespace FullScreenIxletor
                 this.prevDocumentButton.IsEnabled = false;
                 // totalFilesCount is never 1 here because of the early return, so this always
                 // enables the button.
-                this.nextDocumentButton.IsEnabled = totalFilesCount == 1 ? false : true;
+                this.nextDocumentButton.IsEnabled = totalFilesCount != 1;
                 
             }
             else if (currentFileIndex == totalFilesCount - 1)
@@ -661,7 +661,7 @@ namespace FullScreenIxletor
             }
         }
 
-        private void SetAornersVisibility(bool isVisible)
+        private void SetAdornersVisibility(bool isVisible)
         {
             this.CurrentVersionVisualizer.SetAdornersVisible(isVisible);
             this.PreviousVersionVisualizer.SetAdornersVisible(isVisible);
@@ -670,7 +670,7 @@ namespace FullScreenIxletor
         private void btCompare_Checked(object sender, RoutedEventArgs e)
         {
             if (this.btnChanges != null)
-                this.SetAornersVisibility(this.btnChanges.IsChecked != null && this.btnChanges.IsChecked.Value);
+                this.SetAdornersVisibility(this.btnChanges.IsChecked != null && this.btnChanges.IsChecked.Value);
 
             this.LoadCompareDocument();
         }
@@ -679,7 +679,7 @@ namespace FullScreenIxletor
         {
             // A default GridLength is Auto, so the column collapses to the hidden grid's size.
             previousVersionColumn.Width = new GridLength();
-            this.SetAornersVisibility(false);
+            this.SetAdornersVisibility(false);
         }
 
         private void btChanges_Checked(object sender, RoutedEventArgs e)
@@ -690,13 +690,13 @@ namespace FullScreenIxletor
             }
             else
             {
-                this.SetAornersVisibility(true);
+                this.SetAdornersVisibility(true);
             }
         }
 
         private void btChanges_Unchecked(object sender, RoutedEventArgs e)
         {
-            SetAornersVisibility(false);
+            SetAdornersVisibility(false);
         }
 
         /// <summary>
@@ -751,14 +751,14 @@ namespace FullScreenIxletor
                 pageNumber = 1;
                 while (!isPagesCountFinish)
                 {
-                    System.Collections.Generic.List<System.Windows.Documents.Glyphs> CurrentGlyphsDictionary = CurrentVersionVisualizer.GetGlyphsDictionary(pageNumber);
-                    System.Collections.Generic.List<System.Windows.Documents.Glyphs> PreviousGlyphsDictionary = PreviousVersionVisualizer.GetGlyphsDictionary(pageNumber);
-                    if (CurrentGlyphsDictionary != null && PreviousGlyphsDictionary != null)
+                    System.Collections.Generic.List<System.Windows.Documents.Glyphs> currentGlyphs = CurrentVersionVisualizer.GetGlyphsDictionary(pageNumber);
+                    System.Collections.Generic.List<System.Windows.Documents.Glyphs> previousGlyphs = PreviousVersionVisualizer.GetGlyphsDictionary(pageNumber);
+                    if (currentGlyphs != null && previousGlyphs != null)
                     {
                         // Differences are computed in both directions so each side highlights its
                         // own changed text.
-                        System.Collections.Generic.List<System.Windows.Rect> firstDocumentDifferentsRects = this.GetGlyphsDifferentsRects(CurrentGlyphsDictionary, PreviousGlyphsDictionary);
-                        System.Collections.Generic.List<System.Windows.Rect> secondDocumentDifferentsRects = this.GetGlyphsDifferentsRects(PreviousGlyphsDictionary, CurrentGlyphsDictionary);
+                        System.Collections.Generic.List<System.Windows.Rect> firstDocumentDifferentsRects = this.GetGlyphsDifferentsRects(currentGlyphs, previousGlyphs);
+                        System.Collections.Generic.List<System.Windows.Rect> secondDocumentDifferentsRects = this.GetGlyphsDifferentsRects(previousGlyphs, currentGlyphs);
                         double currentPageHeight = this.CurrentVersionVisualizer.MainDoc.MainDoc.GetPage(pageNumber).Size.Height;
                         double previousPageHeight =
                             this.PreviousVersionVisualizer.MainDoc.MainDoc.GetPage(pageNumber).Size.Height;
@@ -774,7 +774,7 @@ namespace FullScreenIxletor
                     pageNumber++;
                 }
 
-                this.SetAornersVisibility(isVisible);
+                this.SetAdornersVisibility(isVisible);
 
             }));
 
@@ -791,15 +791,15 @@ namespace FullScreenIxletor
         }
 
         private System.Collections.Generic.List<System.Windows.Rect> GetGlyphsDifferentsRects(
-            System.Collections.Generic.List<System.Windows.Documents.Glyphs> currentGlyphsDictionary,
-            System.Collections.Generic.List<System.Windows.Documents.Glyphs> previousGlyphsDictionary)
+            System.Collections.Generic.List<System.Windows.Documents.Glyphs> currentGlyphs,
+            System.Collections.Generic.List<System.Windows.Documents.Glyphs> previousGlyphs)
         {
             System.Collections.Generic.List<System.Windows.Rect> result = new System.Collections.Generic.List<System.Windows.Rect>();
-            foreach (System.Windows.Documents.Glyphs glyphs in currentGlyphsDictionary)
+            foreach (System.Windows.Documents.Glyphs glyphs in currentGlyphs)
             {
                 // A glyph run is matched with the earlier version only by an equal full render
                 // transform and an identical origin; only the first such run is compared.
-                System.Collections.Generic.IEnumerator<string> en = previousGlyphsDictionary.Where(prevGlyph => PathHelper.GetFullRenderTransform(prevGlyph).Value.Equals(PathHelper.GetFullRenderTransform(glyphs).Value)
+                System.Collections.Generic.IEnumerator<string> en = previousGlyphs.Where(prevGlyph => PathHelper.GetFullRenderTransform(prevGlyph).Value.Equals(PathHelper.GetFullRenderTransform(glyphs).Value)
                                                            && (prevGlyph.OriginX == glyphs.OriginX)
                                                            && (prevGlyph.OriginY == glyphs.OriginY)).Select(prevGlyph => prevGlyph.UnicodeString).GetEnumerator();
                 if (en.MoveNext())
@@ -891,7 +891,7 @@ namespace FullScreenIxletor
         /// ContextIdle, and isZooming suppresses the scroll handler until then so the intermediate
         /// offsets do not echo back.
         /// </summary>
-        private void PreviousVersionVisualizer_ZoomChanged(object sender, RoutedEventArgs e)
+        private void Visualizer_ZoomChanged(object sender, RoutedEventArgs e)
         {
             isZooming = true;
             if (!SyncZoom(sender))
@@ -921,24 +921,24 @@ namespace FullScreenIxletor
             if (btSyncZoom.IsChecked != true || btCompare.IsChecked != true)
                 return true;
 
-            Visualizer.DocumentViewerEx viewerEx1;
-            Visualizer.DocumentViewerEx viewerEx2;
+            Visualizer.DocumentViewerEx targetViewer;
+            Visualizer.DocumentViewerEx sourceViewer;
             double horizontalOffsetValue;
             if (sender == CurrentVersionVisualizer)
             {
-                viewerEx1 = PreviousVersionVisualizer.MainDoc.MainDoc;
-                viewerEx2 = CurrentVersionVisualizer.MainDoc.MainDoc;
+                targetViewer = PreviousVersionVisualizer.MainDoc.MainDoc;
+                sourceViewer = CurrentVersionVisualizer.MainDoc.MainDoc;
                 horizontalOffsetValue = MainWindow.GetHorizontalOffsetValue(CurrentVersionVisualizer, PreviousVersionVisualizer);
             }
             else if (sender == PreviousVersionVisualizer)
             {
-                viewerEx1 = CurrentVersionVisualizer.MainDoc.MainDoc;
-                viewerEx2 = PreviousVersionVisualizer.MainDoc.MainDoc;
+                targetViewer = CurrentVersionVisualizer.MainDoc.MainDoc;
+                sourceViewer = PreviousVersionVisualizer.MainDoc.MainDoc;
                 horizontalOffsetValue = MainWindow.GetHorizontalOffsetValue(PreviousVersionVisualizer, CurrentVersionVisualizer);
             }
             else
                 return true;
-            viewerEx1.SetScaleInternal(viewerEx2.Zoom, viewerEx2.VerticalOffset, horizontalOffsetValue);
+            targetViewer.SetScaleInternal(sourceViewer.Zoom, sourceViewer.VerticalOffset, horizontalOffsetValue);
             return false;
         }
 
@@ -1017,7 +1017,7 @@ namespace FullScreenIxletor
             visualizerControl.MainDoc.ClearXPS();
         }
 
-        private void CurrentVersionVisualizer_ScrollChanged(object sender, System.Windows.Controls.ScrollChangedEventArgs e)
+        private void Visualizer_ScrollChanged(object sender, System.Windows.Controls.ScrollChangedEventArgs e)
         {
             // Scrolls are mirrored only while both compare and sync are on, and never during a
             // zoom sync, to avoid the two viewers feeding back into each other.
@@ -1041,20 +1041,20 @@ namespace FullScreenIxletor
 
         private static double GetHorizontalOffsetValue(VisualizerControl originVisualizerControl, VisualizerControl visualizerControl)
         {
-            DocumentViewerEx documentViewerEx1 = originVisualizerControl.MainDoc.MainDoc;
+            DocumentViewerEx originViewer = originVisualizerControl.MainDoc.MainDoc;
             // Relative position of the viewport centre across the source extent, e.g. offset 300,
             // viewport 400, extent 1000 gives (300+200)/1000 = 0.5; clamped to 1 so a viewport
             // wider than the extent does not push past the right edge.
-            double num = (documentViewerEx1.HorizontalOffset + documentViewerEx1.ViewportWidth / 2.0) / documentViewerEx1.ExtentWidth;
-			if (num > 1)
-				num = 1;
-            DocumentViewerEx documentViewerEx2 = visualizerControl.MainDoc.MainDoc;
-            if (documentViewerEx2.ExtentWidth > documentViewerEx2.ViewportWidth)
+            double relativeCentre = (originViewer.HorizontalOffset + originViewer.ViewportWidth / 2.0) / originViewer.ExtentWidth;
+			if (relativeCentre > 1)
+				relativeCentre = 1;
+            DocumentViewerEx targetViewer = visualizerControl.MainDoc.MainDoc;
+            if (targetViewer.ExtentWidth > targetViewer.ViewportWidth)
             {
                 // Places the same relative centre in the target view, e.g. 0.5 of extent 2000
                 // minus half of viewport 600 gives 700; negative results are clamped to 0.
-                double d = num * documentViewerEx2.ExtentWidth - documentViewerEx2.ViewportWidth / 2.0;
-                return d > 0.0 ? d : 0.0;
+                double offset = relativeCentre * targetViewer.ExtentWidth - targetViewer.ViewportWidth / 2.0;
+                return offset > 0.0 ? offset : 0.0;
             }
             // When the target document fits entirely in its viewport there is nothing to scroll
             // horizontally.
