@@ -83,71 +83,62 @@ namespace FullScreenIxletor
                         "CurrentHistoryIndex", typeof(int), typeof(VisualizerControl), new UIPropertyMetadata(0)
                         );
 
-            var metadata = new FrameworkPropertyMetadata();
             ExtraInformationVisibilityProperty = DependencyProperty.Register(
                 "ExtraInformationVisibility",
                 typeof(Visibility),
                 typeof(VisualizerControl),
-                metadata
+                new FrameworkPropertyMetadata()
             );
 
-            metadata = new FrameworkPropertyMetadata();
             AnnotationVisibleProperty = DependencyProperty.Register(
                 "AnnotationVisible",
                 typeof(bool),
                 typeof(VisualizerControl),
-                metadata
+                new FrameworkPropertyMetadata()
             );
 
-            metadata = new FrameworkPropertyMetadata();
             BarcodeVisibleProperty = DependencyProperty.Register(
                 "BarcodeVisible",
                 typeof(bool),
                 typeof(VisualizerControl),
-                metadata);
+                new FrameworkPropertyMetadata());
 
-            metadata = new FrameworkPropertyMetadata();
             IsBarcodeSetProperty = DependencyProperty.Register(
                 "IsBarcodeSet",
                 typeof(bool),
                 typeof(VisualizerControl),
-                metadata);
+                new FrameworkPropertyMetadata());
 
-            metadata = new FrameworkPropertyMetadata();
             CanAnnotateProperty = DependencyProperty.Register(
                 "CanAnnotate",
                 typeof(bool),
                 typeof(VisualizerControl),
-                metadata);
+                new FrameworkPropertyMetadata());
 
-            metadata = new FrameworkPropertyMetadata();
             TabControlHeightProperty = DependencyProperty.Register(
                 "TabControlHeight",
                 typeof(GridLength),
                 typeof(VisualizerControl),
-                metadata);
+                new FrameworkPropertyMetadata());
 
 
-            metadata = new FrameworkPropertyMetadata();
             ZoomProperty = DependencyProperty.Register(
                 "Zoom",
                 typeof(double),
                 typeof(VisualizerControl),
-                metadata);
+                new FrameworkPropertyMetadata());
 
-            metadata = new FrameworkPropertyMetadata();
             VerticalOffsetProperty = DependencyProperty.Register(
                 "VerticalOffset",
                 typeof(double),
                 typeof(VisualizerControl),
-                metadata);
+                new FrameworkPropertyMetadata());
 
-            metadata = new FrameworkPropertyMetadata();
             HorizontalOffsetProperty = DependencyProperty.Register(
                 "HorizontalOffset",
                 typeof(double),
                 typeof(VisualizerControl),
-                metadata);
+                new FrameworkPropertyMetadata());
         }
 
         public VisualizerControl()
@@ -158,7 +149,7 @@ namespace FullScreenIxletor
             TabControlExtraInfo.DataContext = this;
 
             // отсортируем сразу, чтобы отображались в правильном порядке, но заголовки обработаем только по клику
-            Sort("singsCollectionView", "SignDate", ListSortDirection.Descending);
+            Sort("signsCollectionView", "SignDate", ListSortDirection.Descending);
             Sort("annotationsCollectionView", "Date", ListSortDirection.Descending);
             Sort("versionsCollectionView", "Date", ListSortDirection.Descending);
 
@@ -325,7 +316,7 @@ namespace FullScreenIxletor
         #region Обработчики событий
 
         /// <summary>Вызывается при загрузке окончательной визуализации</summary>
-        private void FillTabContol()
+        private void FillTabControl()
         {
             FillAnnotationsTab();
         }
@@ -333,7 +324,7 @@ namespace FullScreenIxletor
         /// <summary>Происходит при окончательной визуализации документа</summary>
         private void OnDocumentLoaded(object sender, EventArgs e)
         {
-            FillTabContol();
+            FillTabControl();
             IsBarcodeSet = MainDoc.IsBarCodeSet;
         }
 
@@ -385,7 +376,7 @@ namespace FullScreenIxletor
             // The "document signed by you" row is shown only when nothing is left to sign, the
             // list is non-empty and the current user's name appears among the signers; otherwise
             // its height is 0. Matching is by Fio text equality with the value passed to SetFIO.
-            youSingedRow.Height = btSign.IsEnabled || _signatures.Count <= 0
+            youSignedRow.Height = btSign.IsEnabled || _signatures.Count <= 0
                                   || !_signatures.Select(s => s.Fio).Contains(_fio)
                                       ? new GridLength(0)
                                       : new GridLength(20);
@@ -393,7 +384,7 @@ namespace FullScreenIxletor
             txtSignaturesStatus.Text = signaturesStatusText;
             lvSignatures.IsEnabled = true;
 
-            var view = resourceGrid.Resources["singsCollectionView"] as CollectionViewSource;
+            var view = resourceGrid.Resources["signsCollectionView"] as CollectionViewSource;
             if (view != null)
                 view.Source = _signatures;
 
@@ -430,10 +421,10 @@ namespace FullScreenIxletor
             if (!MainDoc.AnnotationsVisible)
                 MainDoc.ShowAnnotation();
 
-            var aa = (Visualizer.IAnnotation)lvAnnotations.SelectedValue;
+            var annotation = (Visualizer.IAnnotation)lvAnnotations.SelectedValue;
 
             // Annotations are shown first so focusing does not target a hidden element.
-            MainDoc.FocusAnnotation(aa.Id);
+            MainDoc.FocusAnnotation(annotation.Id);
         }
 
         private static bool TryFindGridRowPresenter(DependencyObject currentElement, object topParent)
@@ -461,7 +452,7 @@ namespace FullScreenIxletor
         { GridViewColumnHeaderClickedHandler("versionsCollectionView", e);}
 
         private void SignsGridViewColumnHeaderClickedHandler(object sender, RoutedEventArgs e)
-        { GridViewColumnHeaderClickedHandler("singsCollectionView", e);}
+        { GridViewColumnHeaderClickedHandler("signsCollectionView", e);}
 
         private void GridViewColumnHeaderClickedHandler(string collectionViewSourceName, RoutedEventArgs e)
         {
@@ -535,15 +526,14 @@ namespace FullScreenIxletor
                 dataInterface.CancelSaveFile(fileIndex);
                 throw new ApplicationException(lastError);
             }
-            bool wasError = false;
+            bool wasSigned = false;
             try
             {
                 MainDoc.Sign();
-                // wasError becomes true only after Sign returns without throwing; despite its
-                // name, it marks the successful path. It gates the FinishSaveFile failure message,
-                // so a save failure after a thrown Sign shows only the exception message already
-                // displayed.
-                wasError = true;
+                // wasSigned becomes true only after Sign returns without throwing. It gates the
+                // FinishSaveFile failure message, so a save failure after a thrown Sign shows only
+                // the exception message already displayed.
+                wasSigned = true;
                 dataInterface.OnDocumentSigned(fileIndex,
                     MainDoc.Signatures.Count,
                     MainDoc.Signatures.Count(item => item.IsSigned));
@@ -555,11 +545,11 @@ namespace FullScreenIxletor
             }
             if (!dataInterface.FinishSaveFile(fileIndex))
             {
-                if (wasError)
+                if (wasSigned)
                 {
-                    string str = dataInterface.GetLastError();
+                    string error = dataInterface.GetLastError();
                     dataInterface.CancelSaveFile(fileIndex);
-                    MessageBox.Show(Window.GetWindow(this), Visualizer.Properties.Resources.ErrorSigning + str, Visualizer.Properties.Resources.Ixletor, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(Window.GetWindow(this), Visualizer.Properties.Resources.ErrorSigning + error, Visualizer.Properties.Resources.Ixletor, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
             // The list is always refreshed after a sign attempt, so the sign button state and the
@@ -789,8 +779,8 @@ namespace FullScreenIxletor
             // when SetGlyphsRectList reaches them.
             if (glyphsRectList.Count <= documentPageView.PageNumber)
                 return;
-            var ador = new GlyphsAdorner(documentPageView, glyphsRectList[documentPageView.PageNumber]);
-            AdornerHelper.AddAdornerToLayer(adornerLayer, ador, 1);
+            var glyphsAdorner = new GlyphsAdorner(documentPageView, glyphsRectList[documentPageView.PageNumber]);
+            AdornerHelper.AddAdornerToLayer(adornerLayer, glyphsAdorner, 1);
         }
 
         /// <summary>Добавляет адорнер для DocumentPageView</summary>
@@ -822,8 +812,8 @@ namespace FullScreenIxletor
             if (pathDictionaryList.Count <= documentPageView.PageNumber)
                 return;
 
-            var ad = new PathAdorner(documentPageView, new List<Path>(pathDictionaryList[documentPageView.PageNumber].Values));
-            AdornerHelper.AddAdornerToLayer(adornerLayer, ad, 1);
+            var pathAdorner = new PathAdorner(documentPageView, new List<Path>(pathDictionaryList[documentPageView.PageNumber].Values));
+            AdornerHelper.AddAdornerToLayer(adornerLayer, pathAdorner, 1);
         }
 
         #endregion
@@ -842,19 +832,19 @@ namespace FullScreenIxletor
             // loads. VersionControlVisibility has no change notification.
             MainDoc.Initialize(visualizerEventHandler, isVersioningEnabled);
 
-            var binding = new Binding("Zoom") { Source = this };
-            MainDoc.MainDocument.SetBinding(DocumentViewer.ZoomProperty, binding);
+            var zoomBinding = new Binding("Zoom") { Source = this };
+            MainDoc.MainDocument.SetBinding(DocumentViewer.ZoomProperty, zoomBinding);
 
-            var binding2 = new Binding("VerticalOffset") { Source = this };
-            MainDoc.MainDocument.SetBinding(DocumentViewer.VerticalOffsetProperty, binding2);
+            var verticalOffsetBinding = new Binding("VerticalOffset") { Source = this };
+            MainDoc.MainDocument.SetBinding(DocumentViewer.VerticalOffsetProperty, verticalOffsetBinding);
 
-            var binding3 = new Binding("HorizontalOffset") { Source = this };
-            MainDoc.MainDocument.SetBinding(DocumentViewer.HorizontalOffsetProperty, binding3);
+            var horizontalOffsetBinding = new Binding("HorizontalOffset") { Source = this };
+            MainDoc.MainDocument.SetBinding(DocumentViewer.HorizontalOffsetProperty, horizontalOffsetBinding);
 
             // TwoWay so that splitter drags on the row flow back into TabControlHeight. This
             // binding also turns off the IsVisibleChanged height bookkeeping.
-            var height = new Binding("TabControlHeight") { Source = this, Mode = BindingMode.TwoWay };
-            additionalOptionsRow.SetBinding(RowDefinition.HeightProperty, height);
+            var heightBinding = new Binding("TabControlHeight") { Source = this, Mode = BindingMode.TwoWay };
+            additionalOptionsRow.SetBinding(RowDefinition.HeightProperty, heightBinding);
 
             if (MainDocLoaded != null)
                 MainDocLoaded(this, null);
