@@ -751,8 +751,8 @@ namespace FullScreenIxletor
                 pageNumber = 1;
                 while (!isPagesCountFinish)
                 {
-                    System.Collections.Generic.List<System.Windows.Documents.Glyphs> currentGlyphs = CurrentVersionVisualizer.GetGlyphsDictionary(pageNumber);
-                    System.Collections.Generic.List<System.Windows.Documents.Glyphs> previousGlyphs = PreviousVersionVisualizer.GetGlyphsDictionary(pageNumber);
+                    System.Collections.Generic.List<System.Windows.Documents.Glyphs> currentGlyphs = CurrentVersionVisualizer.GetGlyphsList(pageNumber);
+                    System.Collections.Generic.List<System.Windows.Documents.Glyphs> previousGlyphs = PreviousVersionVisualizer.GetGlyphsList(pageNumber);
                     if (currentGlyphs != null && previousGlyphs != null)
                     {
                         // Differences are computed in both directions so each side highlights its

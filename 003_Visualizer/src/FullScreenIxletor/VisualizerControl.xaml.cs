@@ -602,17 +602,17 @@ namespace FullScreenIxletor
         }
 
         /// <summary>Возвращает список Glyphs для конкретного документа на определенной странице</summary>
-        internal List<Glyphs> GetGlyphsDictionary(int pageNumber)
+        internal List<Glyphs> GetGlyphsList(int pageNumber)
         {
             // PageViews use 0-based page numbers while the argument is 1-based. The live view's
             // page is preferred, and GetPage is only a fallback when the page is not on screen.
             foreach (var pageView in MainDoc.MainDoc.PageViews)
                 if (pageView.PageNumber == pageNumber - 1)
-                    return PathHelper.GetGlyphsDictionary(pageView.DocumentPage);
+                    return PathHelper.GetGlyphsList(pageView.DocumentPage);
 
             var page = MainDoc.MainDoc.GetPage(pageNumber); //но номер страницы отличается на 1...
             if (page != null && page != DocumentPage.Missing)
-                return PathHelper.GetGlyphsDictionary(page);
+                return PathHelper.GetGlyphsList(page);
 
             return null;
         }

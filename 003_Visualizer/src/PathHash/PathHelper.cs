@@ -178,36 +178,35 @@ namespace PathHash
                 }
             }
 
-            var result = new List<Glyphs>(glyphsList);
-            return result;
+            return new List<Glyphs>(glyphsList);
         }
 
         /// <summary>
         /// Получить список с уникальными Glyphs
         /// </summary>
-        /// <param name="documentPageView">Текущая/необходимая для загрузки страница</param>
-        public static List<Glyphs> GetGlyphsDictionary(DocumentPage documentPageView)
+        /// <param name="documentPage">Текущая/необходимая для загрузки страница</param>
+        public static List<Glyphs> GetGlyphsList(DocumentPage documentPage)
         {
-            var fixedPage = documentPageView.Visual as FixedPage;
+            var fixedPage = documentPage.Visual as FixedPage;
 
-            var glyphsDictionary = new List<Glyphs>();
+            var glyphsList = new List<Glyphs>();
             foreach (UIElement visual in fixedPage.Children)
             {
                 if (visual is Glyphs)
                 {
-                    glyphsDictionary.Add(visual as Glyphs);
+                    glyphsList.Add(visual as Glyphs);
                     continue;
                 }
 
                 if (visual is Canvas)
                 {
-                    glyphsDictionary.AddRange(FindGlyphsOnCanvas(visual as Canvas));
+                    glyphsList.AddRange(FindGlyphsOnCanvas(visual as Canvas));
                 }
             }
 
             // Удаляем глифсы, текст внутри которых - пустое место
-            glyphsDictionary.RemoveAll(glyphs => glyphs.UnicodeString.Trim().Equals(string.Empty));
-            return glyphsDictionary;
+            glyphsList.RemoveAll(glyphs => glyphs.UnicodeString.Trim().Equals(string.Empty));
+            return glyphsList;
         }
 
         /// <summary>
@@ -218,8 +217,8 @@ namespace PathHash
         /// <param name="dictionary2">Вторая коллекция</param>
         public static void RemoveEqualitiesFromDictionaries<T>(Dictionary<string, T> dictionary1, Dictionary<string, T> dictionary2)
         {
-            var findedElementsInBothDictionaries = dictionary1.Select(keyValuePair => keyValuePair.Key).Where(dictionary2.ContainsKey).ToList();
-            foreach (var item in findedElementsInBothDictionaries)
+            var keysInBothDictionaries = dictionary1.Select(keyValuePair => keyValuePair.Key).Where(dictionary2.ContainsKey).ToList();
+            foreach (var item in keysInBothDictionaries)
             {
                 dictionary1.Remove(item);
                 dictionary2.Remove(item);
@@ -329,8 +328,7 @@ namespace PathHash
 
                                     if (!isEmptyCanvas)
                                     {
-                                        var pathList2 = GetPathListFromReader(reader, staticDict, canvas);
-                                        pathList.AddRange(pathList2);
+                                        pathList.AddRange(GetPathListFromReader(reader, staticDict, canvas));
                                     }
                                 }
 
@@ -417,9 +415,7 @@ namespace PathHash
                     BaseURI = uri
                 };
                 var xmlReader = XmlReader.Create(new StringReader(elementText), null, context);
-                var element = XamlReader.Load(xmlReader);
-
-                return element;
+                return XamlReader.Load(xmlReader);
             }
             catch (Exception)
             {
