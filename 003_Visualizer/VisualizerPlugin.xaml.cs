@@ -527,7 +527,7 @@ namespace Visualizer
         /// </summary>
         private bool CanCreateAnnotation
         {
-            get { return annotationManager != null && annotationsVisible && !readOnly && annotationManager.AnnotationCreationAvaliable; }
+            get { return annotationManager != null && annotationsVisible && !readOnly && annotationManager.AnnotationCreationAvailable; }
         }
 
         private void AddTextNote_CanExecute(object sender, CanExecuteRoutedEventArgs e)

@@ -65,11 +65,11 @@ namespace Visualizer
         {
             // Get a MethodInfo object for the AdornerLayer.Add method, a non public 
             // method, so need to specify that.
-            MethodInfo AdornerLayerAddMethod = adornerLayer.GetType().GetMethod("Add", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo adornerLayerAddMethod = adornerLayer.GetType().GetMethod("Add", BindingFlags.Instance | BindingFlags.NonPublic);
 
             // Invoke the method on the AdornerLayer adornerLayer, passing in the adorner 
             // and the zOrder as parameters.
-            AdornerLayerAddMethod.Invoke(adornerLayer, new object[] { adorner, zOrder });
+            adornerLayerAddMethod.Invoke(adornerLayer, new object[] { adorner, zOrder });
         }
     }
 }

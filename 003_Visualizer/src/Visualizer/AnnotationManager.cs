@@ -40,7 +40,7 @@ namespace Visualizer
         private string _fio = "";
         private int nextMarkIndex = 1;
         private string markLetter;
-        internal bool isStickNotePopupFocused;
+        internal bool isStickyNotePopupFocused;
 
         private readonly string _annotRelsType = "http://schemas.microsoft.com/xps/2005/06/annotations";
         private readonly string annotNamespace = "http://schemas.microsoft.com/windows/annotations/2003/11/base";
@@ -68,7 +68,7 @@ namespace Visualizer
             }
         }
 
-        public bool AnnotationCreationAvaliable
+        public bool AnnotationCreationAvailable
         {
             get
             {
@@ -195,7 +195,7 @@ namespace Visualizer
             if (annotation.AnnotationType.Name.Equals(AnnotationHelper.RedPencilName))
             {
                 List<Point> points;
-                GeometryGroup geometry = GetGeometryFromAnnotaion(annotation, out points);
+                GeometryGroup geometry = GetGeometryFromAnnotation(annotation, out points);
                 if (geometry == null)
                 {
                     return null;
@@ -278,12 +278,12 @@ namespace Visualizer
         /// that old annotation but do not overlap are processed again on their own. Those nested
         /// calls pass false, so recursion stops after one level.
         /// </summary>
-        private void RearrangeAnnotations(RedPencilLineAdorner selectedAdorner, bool needRearangeAll)
+        private void RearrangeAnnotations(RedPencilLineAdorner selectedAdorner, bool needRearrangeAll)
         {
             Annotation annotation = selectedAdorner.Annotation;
 
             List<RedPencilLineAdorner> redPencilLineAdorners = new List<RedPencilLineAdorner>();
-            List<RedPencilLineAdorner> needRearange = new List<RedPencilLineAdorner>();
+            List<RedPencilLineAdorner> needRearrange = new List<RedPencilLineAdorner>();
 
             var adorners = layer.GetAdorners(selectedAdorner.AdornedElement);
             if (adorners == null)
@@ -301,9 +301,9 @@ namespace Visualizer
                 }
                 else if (selectedAdorner != redPencilLineAdorner)
                 {
-                    if (needRearangeAll && ((selectedAdorner.Annotation.Id == redPencilLineAdorner.Annotation.Id)))
+                    if (needRearrangeAll && ((selectedAdorner.Annotation.Id == redPencilLineAdorner.Annotation.Id)))
                     {
-                        needRearange.Add(redPencilLineAdorner);
+                        needRearrange.Add(redPencilLineAdorner);
                     }
                 }
             }
@@ -327,7 +327,7 @@ namespace Visualizer
                 if (!guids.Contains(id) && (redPencilLineAdorner != selectedAdorner))
                 {
                     guids.Add(id);
-                    geometryFromAnnotation = GetGeometryFromAnnotaion(redPencilLineAdorner.Annotation, out points);
+                    geometryFromAnnotation = GetGeometryFromAnnotation(redPencilLineAdorner.Annotation, out points);
                     newPoints.AddRange(points);
                     AddGeometry(geometryGroup, geometryFromAnnotation);
                 }
@@ -384,7 +384,7 @@ namespace Visualizer
                 _store.DeleteAnnotation(guid);
             }
 
-            foreach (RedPencilLineAdorner redPencilLineAdorner in needRearange)
+            foreach (RedPencilLineAdorner redPencilLineAdorner in needRearrange)
             {
                 RearrangeAnnotations(redPencilLineAdorner, false);
             }
@@ -401,19 +401,19 @@ namespace Visualizer
             double minYPoint = redPencilLineAdorners[0].TextNotePositionY;
 
             double left;
-            double right;
+            double top;
             foreach (var redPencilLineAdorner in redPencilLineAdorners)
             {
                 left = redPencilLineAdorner.TextNotePositionX;
-                right = redPencilLineAdorner.TextNotePositionY;
+                top = redPencilLineAdorner.TextNotePositionY;
                 if (left < minXPoint)
                 {
                     minXPoint = left;
                 }
 
-                if (right < minYPoint)
+                if (top < minYPoint)
                 {
-                    minYPoint = right;
+                    minYPoint = top;
                 }
             }
 
@@ -448,11 +448,11 @@ namespace Visualizer
             GeometryGroup geometryGroup = geometry as GeometryGroup;
             if (geometryGroup != null)
             {
-                foreach (Geometry children in geometryGroup.Children)
+                foreach (Geometry child in geometryGroup.Children)
                 {
-                    if (!parentGeometryGroup.Children.Contains(children))
+                    if (!parentGeometryGroup.Children.Contains(child))
                     {
-                        parentGeometryGroup.Children.Add(children);
+                        parentGeometryGroup.Children.Add(child);
                     }
                 }
             }
@@ -508,7 +508,7 @@ namespace Visualizer
         /// geometry children: point i is the offset of child i. Returns null when cargo 1 is not
         /// line data.
         /// </summary>
-        private GeometryGroup GetGeometryFromAnnotaion(Annotation annotation, out List<Point> points)
+        private GeometryGroup GetGeometryFromAnnotation(Annotation annotation, out List<Point> points)
         {
             GeometryCollection geometryCollection = new GeometryCollection();
             points = new List<Point>();
@@ -524,8 +524,7 @@ namespace Visualizer
                 // settings are. It is restored after the try block.
                 CultureInfo currentCulture = Thread.CurrentThread.CurrentCulture;
 
-                CultureInfo cultureInfo = CultureInfo.InvariantCulture;
-                Thread.CurrentThread.CurrentCulture = cultureInfo;
+                Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
                 try
                 {
@@ -594,8 +593,7 @@ namespace Visualizer
             {
                 CultureInfo currentCulture = Thread.CurrentThread.CurrentCulture;
 
-                CultureInfo cultureInfo = CultureInfo.InvariantCulture;
-                Thread.CurrentThread.CurrentCulture = cultureInfo;
+                Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
                 annotation.Cargos[1].Contents.Clear();
 
@@ -604,12 +602,12 @@ namespace Visualizer
                 {
                     int i = 0;
                     XmlElement xmlElement;
-                    foreach (var children in geometryGroup.Children)
+                    foreach (var child in geometryGroup.Children)
                     {
                         xmlElement = (new XmlDocument()).CreateElement("anb:Data", annotNamespace);
                         xmlElement.SetAttribute("Left", points[i].X.ToString(CultureInfo.InvariantCulture));
                         xmlElement.SetAttribute("Top", points[i].Y.ToString(CultureInfo.InvariantCulture));
-                        xmlElement.InnerText = children.ToString(CultureInfo.InvariantCulture);
+                        xmlElement.InnerText = child.ToString(CultureInfo.InvariantCulture);
                         annotation.Cargos[1].Contents.Add(xmlElement);
                         i++;
                     }
@@ -664,7 +662,7 @@ namespace Visualizer
         private void DeleteLineFromAnnotation(Annotation annotation, Geometry geometryToRemove)
         {
             List<Point> points;
-            var geometry = GetGeometryFromAnnotaion(annotation, out points);
+            var geometry = GetGeometryFromAnnotation(annotation, out points);
 
             if (geometry == null || geometry.Children.Count == 1)
             {
@@ -843,10 +841,10 @@ namespace Visualizer
                                                 var adorners = layer.GetAdorners(pageView);
                                                 foreach (var adorner in adorners)
                                                 {
-                                                    AnnotationAdorner adnAdorner = adorner as AnnotationAdorner;
-                                                    if (adnAdorner != null && adnAdorner.Annotation.Id == annot.Id)
+                                                    AnnotationAdorner annotationAdorner = adorner as AnnotationAdorner;
+                                                    if (annotationAdorner != null && annotationAdorner.Annotation.Id == annot.Id)
                                                     {
-                                                        adnAdorner.BringIntoView();
+                                                        annotationAdorner.BringIntoView();
                                                         bringAnnotationToViewId = Guid.Empty;
                                                         return;
                                                     }
@@ -894,7 +892,7 @@ namespace Visualizer
                                             parentThreadDispatcher.Invoke(new ThreadStart(() =>
                                             {
                                                 Popup popup = (Popup)stickyNote.Template.FindName("PART_Popup", stickyNote);
-                                                isStickNotePopupFocused = true;
+                                                isStickyNotePopupFocused = true;
                                                 popup.IsOpen = true;
                                             }));
                                         });
@@ -965,10 +963,10 @@ namespace Visualizer
         /// Сохраняет свои примечания в файл
         /// </summary>
         /// <param name="fileName">имя файла с примечаниями</param>
-        /// <param name="needForcesave">сохранить, даже если изменений не было</param>
-        public void Save(string fileName, bool needForcesave = false)
+        /// <param name="needForceSave">сохранить, даже если изменений не было</param>
+        public void Save(string fileName, bool needForceSave = false)
         {
-            if (!needForcesave && !IsDirty)
+            if (!needForceSave && !IsDirty)
             {
                 return;
             }
@@ -1294,7 +1292,7 @@ namespace Visualizer
             }
         }
 
-        internal static StickyNoteControl FindParentStickyNode(DependencyObject control)
+        internal static StickyNoteControl FindParentStickyNote(DependencyObject control)
         {
             if (control == null)
             {
@@ -1306,7 +1304,7 @@ namespace Visualizer
                 return control as StickyNoteControl;
             }
 
-            return FindParentStickyNode(VisualTreeHelper.GetParent(control));
+            return FindParentStickyNote(VisualTreeHelper.GetParent(control));
         }
 
         /// <summary>
@@ -1382,14 +1380,14 @@ namespace Visualizer
         }
 
         /// <summary>
-        /// Builds the red-pencil layout read back by GetGeometryFromAnnotaion: cargo 0 is metadata
+        /// Builds the red-pencil layout read back by GetGeometryFromAnnotation: cargo 0 is metadata
         /// with Top, Left and the 0-based PageNumber, and cargo 1 is a single "anb:Data" element.
         /// The annotation is added to the store, which raises StoreContentChanged and stamps the
         /// authors.
         /// </summary>
         private Annotation CreateRedPencilAnnotation(int pageNumber, Path path, Point position)
         {
-            Annotation annotation = new Annotation(new XmlQualifiedName("RedPencil", annotNamespace), Guid.NewGuid(), DateTime.Now, DateTime.Now);
+            Annotation annotation = new Annotation(new XmlQualifiedName(AnnotationHelper.RedPencilName, annotNamespace), Guid.NewGuid(), DateTime.Now, DateTime.Now);
             AnnotationResource cargo = new AnnotationResource("Meta Data");
             XmlDocument doc = new XmlDocument();
             XmlElement metaData = doc.CreateElement("anb:MetaData", annotNamespace);
@@ -1422,8 +1420,8 @@ namespace Visualizer
                 return;
             }
 
-            Annotation annotation = new Annotation(new XmlQualifiedName("TextNote", annotNamespace), Guid.NewGuid(), DateTime.Now, DateTime.Now);
-            AnnotationResource _Cargo = new AnnotationResource("Meta Data");
+            Annotation annotation = new Annotation(new XmlQualifiedName(AnnotationHelper.TextNoteName, annotNamespace), Guid.NewGuid(), DateTime.Now, DateTime.Now);
+            AnnotationResource cargo = new AnnotationResource("Meta Data");
             XmlDocument doc = new XmlDocument();
             XmlElement metaData = doc.CreateElement("anb:MetaData", annotNamespace);
             metaData.SetAttribute("Top", annotNamespace, position.Y.ToString(CultureInfo.InvariantCulture));
@@ -1431,16 +1429,16 @@ namespace Visualizer
             metaData.SetAttribute("Mark", annotNamespace, markLetter + nextMarkIndex.ToString());
             metaData.SetAttribute("PageNumber", annotNamespace, page.PageNumber.ToString());
             nextMarkIndex++;
-            _Cargo.Contents.Add(metaData);
-            annotation.Cargos.Add(_Cargo);
+            cargo.Contents.Add(metaData);
+            annotation.Cargos.Add(cargo);
 
-            _Cargo = new AnnotationResource("Text Data");
+            cargo = new AnnotationResource("Text Data");
             metaData = doc.CreateElement("anb:Text", annotNamespace);
 
             var section = new Section();
             metaData.InnerText = Convert.ToBase64String(Encoding.UTF8.GetBytes(XamlWriter.Save(section)));
-            _Cargo.Contents.Add(metaData);
-            annotation.Cargos.Add(_Cargo);
+            cargo.Contents.Add(metaData);
+            annotation.Cargos.Add(cargo);
 
             _store.AddAnnotation(annotation);
 
