@@ -31,13 +31,13 @@ namespace Visualizer
             set { SetValue(MessageProperty, value); }
         }
 
-        public static readonly DependencyProperty DetailInformationHeightProperty =
+        public static readonly DependencyProperty DetailsTextBoxHeightProperty =
             DependencyProperty.Register("DetailsTextBoxHeight", typeof(double), typeof(ErrorDialog), new UIPropertyMetadata(400.0));
         
         public double DetailsTextBoxHeight
         {
-            get { return (double)GetValue(DetailInformationHeightProperty); }
-            set { SetValue(DetailInformationHeightProperty, value); }
+            get { return (double)GetValue(DetailsTextBoxHeightProperty); }
+            set { SetValue(DetailsTextBoxHeightProperty, value); }
         }
         private void ButtonCopy_Click(object sender, RoutedEventArgs e)
         {
