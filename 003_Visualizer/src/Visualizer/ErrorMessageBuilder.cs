@@ -89,8 +89,8 @@ namespace Visualizer
          // "Undefined".
          List<Dictionary<string, object>> results =
             searcher.Get().Cast<ManagementObject>().Select(
-               wmiHd => wmiHd.Properties.Cast<PropertyData>().
-                           ToDictionary(sp => sp.Name, sp => sp.Value)).ToList();
+               managementObject => managementObject.Properties.Cast<PropertyData>().
+                           ToDictionary(property => property.Name, property => property.Value)).ToList();
 
          for (int i = 0; i < results.Count; i++)
          {
