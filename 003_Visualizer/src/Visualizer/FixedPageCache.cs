@@ -35,7 +35,7 @@ namespace Visualizer
 
         ThreadState threadsStateObject;
         Dispatcher dispatcher;
-        int pathsProceded = 0;
+        int pathsPending = 0;
 
         public FixedPageCache()
         {
@@ -99,7 +99,7 @@ namespace Visualizer
                             path.Fill = null;
                             // Counts paths still waiting for their fill; MakeDetailed does nothing
                             // until it is back to zero.
-                            pathsProceded++;
+                            pathsPending++;
 
                             ThreadPool.QueueUserWorkItem(delegate(Object state)
                             {
@@ -145,9 +145,9 @@ namespace Visualizer
                                             return;
                                         }
                                         path.Fill = ib;
-                                        pathsProceded--;
+                                        pathsPending--;
                                         // The last restored path triggers the detailed view.
-                                        if (pathsProceded == 0)
+                                        if (pathsPending == 0)
                                         {
                                             MakeDetailed();
                                         }
@@ -205,8 +205,8 @@ namespace Visualizer
                 0,
                 0,
                 0,
-                (int)period / 1000,
-                (int)period % 1000
+                period / 1000,
+                period % 1000
             );
             // A negative period makes the Interval setter throw ArgumentOutOfRangeException.
             _navigateTimer.Start();
@@ -223,38 +223,36 @@ namespace Visualizer
         internal void MakeDraft()
         {
             _page.Background = _pageCache;
-            HideXpsChilds(_page.Children);
+            HideXpsChildren(_page.Children);
         }
 
         internal void MakeDetailed()
         {
-            if(pathsProceded != 0)
+            if(pathsPending != 0)
             {
                 return;
             }
 
-            ShowXpsChilds(_page.Children);
+            ShowXpsChildren(_page.Children);
             _page.Background = null;
         }
 
         /// <summary>
         /// Only direct children are toggled; nested elements follow their parent's visibility.
         /// </summary>
-        static void HideXpsChilds(UIElementCollection childs)
+        static void HideXpsChildren(UIElementCollection children)
         {
-            for (int i = childs.Count - 1; i >= 0; i--)
+            for (int i = children.Count - 1; i >= 0; i--)
             {
-                System.Windows.UIElement elem = childs[i];
-                elem.Visibility = Visibility.Hidden;
+                children[i].Visibility = Visibility.Hidden;
             }
         }
 
-        static void ShowXpsChilds(UIElementCollection childs)
+        static void ShowXpsChildren(UIElementCollection children)
         {
-            for (int i = childs.Count - 1; i >= 0; i--)
+            for (int i = children.Count - 1; i >= 0; i--)
             {
-                System.Windows.UIElement elem = childs[i];
-                elem.Visibility = Visibility.Visible;
+                children[i].Visibility = Visibility.Visible;
             }
         }
 
