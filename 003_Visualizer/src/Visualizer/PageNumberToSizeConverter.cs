@@ -27,7 +27,7 @@ namespace Visualizer
                 return new
                        {
                            pageWidth = documentPageSize.Width,
-                           pageHeight = viewer.Document.DocumentPaginator.GetPage(pageNumber - 1).Size.Height,
+                           pageHeight = documentPageSize.Height,
                            pageNumber = pageNumber,
                            isMoreThanOnePage = viewer.Document.DocumentPaginator.PageCount > 1
                        };

@@ -13,7 +13,7 @@ namespace Visualizer
         /// Reflects the private static field that backs Application.Current, so an instance can be
         /// installed when none exists.
         /// </summary>
-        private static readonly FieldInfo AppType = typeof(Application).GetField("_appInstance", BindingFlags.Static | BindingFlags.NonPublic);
+        private static readonly FieldInfo AppInstanceField = typeof(Application).GetField("_appInstance", BindingFlags.Static | BindingFlags.NonPublic);
 
         private bool isApplicationCreated = false;
 
@@ -33,7 +33,7 @@ namespace Visualizer
 
             // No constructor runs, so this instance has no startup logic or resources of its own.
             var app = (Application)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Application));
-            AppType.SetValue(null, app);
+            AppInstanceField.SetValue(null, app);
             isApplicationCreated = true;
             return app;
         }
@@ -47,7 +47,7 @@ namespace Visualizer
             if (!isApplicationCreated)
                 return;
 
-            AppType.SetValue(null, null);
+            AppInstanceField.SetValue(null, null);
             isApplicationCreated = false;
         }
     }
