@@ -253,8 +253,8 @@ namespace Visualizer
             {
                 if (changedAdorner != selectedAdorner)
                 {
-                    selectedAdorner.TextNotePositionX += e.HorizontalChange;
-                    selectedAdorner.TextNotePositionY += e.VerticalChange;
+                    selectedAdorner.PositionX += e.HorizontalChange;
+                    selectedAdorner.PositionY += e.VerticalChange;
                 }
             }
         }
@@ -338,7 +338,7 @@ namespace Visualizer
             if (!guids.Contains(annotation.Id))
             {
                 AddGeometry(geometryGroup, selectedAdorner.Path.Data);
-                newPoints.Add(new Point(selectedAdorner.TextNotePositionX, selectedAdorner.TextNotePositionY));
+                newPoints.Add(new Point(selectedAdorner.PositionX, selectedAdorner.PositionY));
             }
 
             // The children order follows newPoints. Lines that are currently selected get their
@@ -350,7 +350,7 @@ namespace Visualizer
                 {
                     if (geometryGroup.Children[index].ToString(CultureInfo.InvariantCulture).Substring(0, 40).Equals(redPencilLineAdorner.Path.Data.ToString(CultureInfo.InvariantCulture).Substring(0, 40)))
                     {
-                        newPoints[index] = new Point(redPencilLineAdorner.TextNotePositionX, redPencilLineAdorner.TextNotePositionY);
+                        newPoints[index] = new Point(redPencilLineAdorner.PositionX, redPencilLineAdorner.PositionY);
                     }
                 }
             }
@@ -397,15 +397,15 @@ namespace Visualizer
         /// </summary>
         private Point TransformPaths(List<RedPencilLineAdorner> redPencilLineAdorners)
         {
-            double minXPoint = redPencilLineAdorners[0].TextNotePositionX;
-            double minYPoint = redPencilLineAdorners[0].TextNotePositionY;
+            double minXPoint = redPencilLineAdorners[0].PositionX;
+            double minYPoint = redPencilLineAdorners[0].PositionY;
 
             double left;
             double top;
             foreach (var redPencilLineAdorner in redPencilLineAdorners)
             {
-                left = redPencilLineAdorner.TextNotePositionX;
-                top = redPencilLineAdorner.TextNotePositionY;
+                left = redPencilLineAdorner.PositionX;
+                top = redPencilLineAdorner.PositionY;
                 if (left < minXPoint)
                 {
                     minXPoint = left;
@@ -431,8 +431,8 @@ namespace Visualizer
         {
             // A geometry intersected with itself keeps its shape. The call is used only to apply
             // the translation into page coordinates.
-            PathGeometry geometry1 = Geometry.Combine(redPencilLineAdorner1.Path.Data, redPencilLineAdorner1.Path.Data, GeometryCombineMode.Intersect, new TranslateTransform(redPencilLineAdorner1.TextNotePositionX, redPencilLineAdorner1.TextNotePositionY));
-            PathGeometry geometry2 = Geometry.Combine(redPencilLineAdorner2.Path.Data, redPencilLineAdorner2.Path.Data, GeometryCombineMode.Intersect, new TranslateTransform(redPencilLineAdorner2.TextNotePositionX, redPencilLineAdorner2.TextNotePositionY));
+            PathGeometry geometry1 = Geometry.Combine(redPencilLineAdorner1.Path.Data, redPencilLineAdorner1.Path.Data, GeometryCombineMode.Intersect, new TranslateTransform(redPencilLineAdorner1.PositionX, redPencilLineAdorner1.PositionY));
+            PathGeometry geometry2 = Geometry.Combine(redPencilLineAdorner2.Path.Data, redPencilLineAdorner2.Path.Data, GeometryCombineMode.Intersect, new TranslateTransform(redPencilLineAdorner2.PositionX, redPencilLineAdorner2.PositionY));
 
             PathGeometry resultGeometry = Geometry.Combine(geometry1, geometry2, GeometryCombineMode.Intersect, null);
 

@@ -58,8 +58,7 @@ namespace Visualizer
          // The cursor is read while the stream is still open; the stream is disposed afterwards.
          using (var memStream = new System.IO.MemoryStream(Visualizer.Properties.Resources.red_pencil_cursor))
          {
-            var cursor = new Cursor(memStream);
-            inkCanvas.Cursor = cursor;
+            inkCanvas.Cursor = new Cursor(memStream);
          }
 
          inkCanvas.UseCustomCursor = true;

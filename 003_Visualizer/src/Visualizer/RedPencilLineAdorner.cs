@@ -43,7 +43,7 @@ namespace Visualizer
 
             this.redPencilLineControl.PositioningComplete += OnRedPencilLineControlPositioningComplete;
             this.redPencilLineControl.DragDelta += OnRedPencilLineControlDragDelta;
-            this.redPencilLineControl.RequestDeleteNote += RaiselRequestDeleteNote;
+            this.redPencilLineControl.RequestDeleteNote += RaiseRequestDeleteNote;
 
             // Width and height follow the page view's actual size, so the control covers the whole
             // page as it resizes.
@@ -69,7 +69,7 @@ namespace Visualizer
 
         public Annotation Annotation { get; set; }
 
-        public double TextNotePositionX
+        public double PositionX
         {
             get { return this.redPencilLineControl.X; }
             set { this.redPencilLineControl.X = value; }
@@ -88,7 +88,7 @@ namespace Visualizer
             }
         }
 
-        public double TextNotePositionY
+        public double PositionY
         {
             get { return this.redPencilLineControl.Y; }
             set { this.redPencilLineControl.Y = value; }
@@ -159,7 +159,7 @@ namespace Visualizer
         // <summary>
         // Used for handing the show delete option event and bubbling it to the FixedPageView
         // </summary>
-        private void RaiselRequestDeleteNote(object sender, EventArgs e)
+        private void RaiseRequestDeleteNote(object sender, EventArgs e)
         {
             if (this.RequestDeleteNote != null)
             {

@@ -35,10 +35,10 @@ namespace Visualizer
 
             // The note covers the whole page view so its canvas scales with the page as the view
             // is resized.
-            var b = new Binding("ActualWidth") { Source = adornedElement };
-            textNote.SetBinding(WidthProperty, b);
-            b = new Binding("ActualHeight") { Source = adornedElement };
-            textNote.SetBinding(HeightProperty, b);
+            var binding = new Binding("ActualWidth") { Source = adornedElement };
+            textNote.SetBinding(WidthProperty, binding);
+            binding = new Binding("ActualHeight") { Source = adornedElement };
+            textNote.SetBinding(HeightProperty, binding);
         }
 
         #region properties
