@@ -102,7 +102,7 @@ namespace Visualizer
 			DependencyProperty.Register("IsSelected", typeof(bool), typeof(RedPencilLineControl),
 				new UIPropertyMetadata(false));
 
-		#region TEvents
+		#region Events
 
 		public event EventHandler PositioningComplete;
 		public event EventHandler ItemSelected;
@@ -126,10 +126,9 @@ namespace Visualizer
 		{
 			double newValue = (double)baseValue;
 
-			RedPencilLineControl oDragCanvas = (RedPencilLineControl)d;
-			double controlWidth = oDragCanvas.pathThumb.ActualWidth;
-			double coercedValue = PositioningHelper.CoercePositionValue(newValue, oDragCanvas.pageSize.Width, controlWidth);
-			return coercedValue;
+			RedPencilLineControl control = (RedPencilLineControl)d;
+			double controlWidth = control.pathThumb.ActualWidth;
+			return PositioningHelper.CoercePositionValue(newValue, control.pageSize.Width, controlWidth);
 
 		}
 
@@ -137,9 +136,9 @@ namespace Visualizer
 		{
 			double newValue = (double)baseValue;
 
-			RedPencilLineControl oDragCanvas = (RedPencilLineControl)d;
-			double controlHeight = oDragCanvas.pathThumb.ActualHeight;
-			return PositioningHelper.CoercePositionValue(newValue, oDragCanvas.pageSize.Height, controlHeight);
+			RedPencilLineControl control = (RedPencilLineControl)d;
+			double controlHeight = control.pathThumb.ActualHeight;
+			return PositioningHelper.CoercePositionValue(newValue, control.pageSize.Height, controlHeight);
 
 		}
 
@@ -218,7 +217,7 @@ namespace Visualizer
 		{
 			var controlTemplate = pathThumb.Template;
 
-			var container = (Grid)controlTemplate.FindName("PART_RedPenilContainer", pathThumb);
+			var container = (Grid)controlTemplate.FindName("PART_RedPencilContainer", pathThumb);
 			// The parts are built once: by Select before Loaded, or by the first Loaded.
 			if (container == null || extraPath != null)
 			{
