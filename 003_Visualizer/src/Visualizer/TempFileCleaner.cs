@@ -61,19 +61,19 @@ namespace Visualizer
             {
                 // Files that cannot be deleted yet, for example while still open, stay in the list
                 // for the next tick.
-                var temp = new List<string>();
-                foreach (string s in fileList)
+                var remaining = new List<string>();
+                foreach (string file in fileList)
                 {
                     try
                     {
-                        File.Delete(s);
+                        File.Delete(file);
                     }
                     catch (Exception)
                     {
-                        temp.Add(s);
+                        remaining.Add(file);
                     }
                 }
-                fileList = temp;
+                fileList = remaining;
             }
         }
     }
