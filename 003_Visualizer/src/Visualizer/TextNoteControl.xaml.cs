@@ -22,7 +22,7 @@ namespace Visualizer
         private static object CoerceXPropertyValue(DependencyObject d, object baseValue)
         {
             double value = (double)baseValue;
-            var note = ((TextNoteControl)d);
+            var note = (TextNoteControl)d;
 
             double radianAngle = Math.PI / 180 * note.rotateAngle;
             // The projected width is only right for angles between 0 and 90 degrees; outside that
@@ -40,7 +40,7 @@ namespace Visualizer
         private static object CoerceYPropertyValue(DependencyObject d, object baseValue)
         {
             double value = (double)baseValue;
-            var note = ((TextNoteControl)d);
+            var note = (TextNoteControl)d;
 
             double radianAngle = Math.PI / 180 * note.rotateAngle;
             double actualHeight = note.textNoteThumb.ActualHeight * Math.Cos(radianAngle) + note.textNoteThumb.ActualWidth * Math.Sin(radianAngle);
@@ -84,7 +84,7 @@ namespace Visualizer
             CoerceValue(YProperty);
         }
 
-        #region Propetries
+        #region Properties
 
         public double X
         {
@@ -194,14 +194,13 @@ namespace Visualizer
 
             // TwoWay bindings keep the TextBlock's canvas position and the note's X and Y in step,
             // so a drag also moves the stored position.
-            var b = new Binding("(Canvas.Top)") { Source = TextBlock, Mode = BindingMode.TwoWay };
-            SetBinding(YProperty, b);
+            var binding = new Binding("(Canvas.Top)") { Source = TextBlock, Mode = BindingMode.TwoWay };
+            SetBinding(YProperty, binding);
 
-            b = new Binding("(Canvas.Left)") { Source = TextBlock, Mode = BindingMode.TwoWay };
-            SetBinding(XProperty, b);
+            binding = new Binding("(Canvas.Left)") { Source = TextBlock, Mode = BindingMode.TwoWay };
+            SetBinding(XProperty, binding);
 
-            var transform = new RotateTransform(rotateAngle);
-            textNoteThumb.LayoutTransform = transform;
+            textNoteThumb.LayoutTransform = new RotateTransform(rotateAngle);
 
             // Layout must run first so the rotated thumb has its actual size before the position
             // is clamped.
