@@ -202,7 +202,7 @@ namespace Visualizer
             // Zero scale means fit the whole page into width x height: a 1000 x 2000 page in a 500
             // x 500 box gives scale 0.25.
             if (scale == 0.0)
-                scale = Math.Min((double)width / (double)page.Width, (double)height / (double)page.Height);
+                scale = Math.Min((double)width / page.Width, (double)height / page.Height);
             byte[] errorBuffer = new byte[256];
             GCHandle pinnedErrorBuffer = GCHandle.Alloc(errorBuffer, GCHandleType.Pinned);
             try
