@@ -96,20 +96,19 @@ namespace Visualizer
 
             // ClearTextBlock erases the position, so it is saved first so that a new note text
             // keeps the place the user dragged the note to.
-            var tempTextBlockPosition = textBlockPosition;
+            var savedTextBlockPosition = textBlockPosition;
 
             ClearTextBlock();
            
             TextBlock = textBlock;
-            if(tempTextBlockPosition.HasValue)
-                textBlockPosition = tempTextBlockPosition;
-            var needToSerialize = false;
-            CheckPageViews(true, needToSerialize);
+            if(savedTextBlockPosition.HasValue)
+                textBlockPosition = savedTextBlockPosition;
+            CheckPageViews(true, false);
 		}
 
         public void SetBarCodeTextBlock(string barCodeText, double offsetX, double offsetY, HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, double rotationAngle)
         { 
-            var tempbarCodePosition = barCodePosition;
+            var savedBarCodePosition = barCodePosition;
             ClearBarCode();
 
             // The barcode is stored as XAML with its scale transform already applied, so it is
@@ -125,7 +124,7 @@ namespace Visualizer
             // Caller offsets and alignment are used only when there is no earlier position. A kept
             // position is an absolute top-left point, so alignment is reset to Left and Top to
             // keep it from being offset again.
-            if (!tempbarCodePosition.HasValue)
+            if (!savedBarCodePosition.HasValue)
             {
                 barCodePosition = new Point(offsetX, offsetY);
                 barcodeHorizontalAlignment = horizontalAlignment;
@@ -133,7 +132,7 @@ namespace Visualizer
             }
             else
             {
-                barCodePosition = tempbarCodePosition;
+                barCodePosition = savedBarCodePosition;
                 barcodeHorizontalAlignment = HorizontalAlignment.Left;
                 barcodeVerticalAlignment = VerticalAlignment.Top;
                 
@@ -251,10 +250,10 @@ namespace Visualizer
 			Stream stream = XpsTitlePageTextBlockManager.GetTextBlockStream(package, true);
 			//очищаем стрим
 			stream.SetLength(0);
-			var serializerTB = new XmlSerializer(typeof(TextBlockPositions));
+			var serializer = new XmlSerializer(typeof(TextBlockPositions));
 			try
 			{
-				serializerTB.Serialize(stream, textBlockPositions);
+				serializer.Serialize(stream, textBlockPositions);
 			}
 			catch (SerializationException exception)
 			{
@@ -279,7 +278,7 @@ namespace Visualizer
 		{
 			try
 			{
-			    textBlockPositions = XpsTitlePageTextBlockManager.GetPositionsfromPackage(package) as TextBlockPositions;				
+			    textBlockPositions = XpsTitlePageTextBlockManager.GetPositionsFromPackage(package) as TextBlockPositions;				
 			}
 			catch (Exception)
 			{

@@ -89,7 +89,7 @@ namespace Visualizer
                 {
                     package = PackageStore.GetPackage(new Uri(fileName, UriKind.Absolute));
 
-                    var positions = GetPositionsfromPackage(package) as TextBlockPositions;
+                    var positions = GetPositionsFromPackage(package) as TextBlockPositions;
                     if(positions != null)
                     {
                         if (sourceTextBlock != null && positions.textBlockX.HasValue && positions.textBlockY.HasValue)
@@ -293,7 +293,7 @@ namespace Visualizer
 		/// Returns null when there is no positions part or when the part cannot be deserialized;
 		/// read errors are never rethrown.
 		/// </summary>
-		internal static object GetPositionsfromPackage(Package package)
+		internal static object GetPositionsFromPackage(Package package)
 		{
 			Stream stream = null;
 			TextBlockPositions deserializedObject = null;
