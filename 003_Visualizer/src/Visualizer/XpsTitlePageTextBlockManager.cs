@@ -285,8 +285,7 @@ namespace Visualizer
 					throw new InvalidOperationException("The Annotations part referenced " + "by the Annotations Relationship TargetURI '" + packageRelationship.TargetUri.ToString() + "' could not be found.");
 				}
 			}
-			Stream stream = textBlockPart.GetStream();
-			return stream;
+			return textBlockPart.GetStream();
 		}
 
 		/// <summary>
@@ -296,15 +295,14 @@ namespace Visualizer
 		internal static object GetPositionsFromPackage(Package package)
 		{
 			Stream stream = null;
-			TextBlockPositions deserializedObject = null;
 
 			try
 			{
 				stream = GetTextBlockStream(package, false);
 				if (stream == null)
 					return null;
-				var serializerTB = new XmlSerializer(typeof(TextBlockPositions));
-				return serializerTB.Deserialize(stream) as TextBlockPositions;
+				var serializer = new XmlSerializer(typeof(TextBlockPositions));
+				return serializer.Deserialize(stream) as TextBlockPositions;
 			}
 			catch
 			{
@@ -314,7 +312,7 @@ namespace Visualizer
 				if (stream != null)
 					stream.Close();
 			}
-			return deserializedObject;
+			return null;
 		}
 
 		/// <summary>
@@ -328,8 +326,7 @@ namespace Visualizer
 					Select(part => part.Uri).FirstOrDefault();
 			if (fixedDocumentSequenceUri == null)
 				throw new InvalidOperationException("Invalid document file");
-			PackagePart documentPart = package.GetPart(fixedDocumentSequenceUri);
-			return documentPart;
+			return package.GetPart(fixedDocumentSequenceUri);
 		}
 
 		internal static Transform GetBarcodeTransform()
