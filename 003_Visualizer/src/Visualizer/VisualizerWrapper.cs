@@ -67,9 +67,9 @@ namespace Visualizer
             PluginInstance.FitPage();
         }
 
-        public void Initialize(IVisualEventsHandler Handler, bool enableVersioning)
+        public void Initialize(IVisualEventsHandler handler, bool enableVersioning)
         {
-            PluginInstance.Initialize(Handler, enableVersioning);
+            PluginInstance.Initialize(handler, enableVersioning);
         }
         public void SetLogin(string value)
         {
