@@ -58,15 +58,15 @@ namespace Visualizer
                 throw new ApplicationException(Resources.FileAlreadyOpen);
             }
 
-            Evidence e = new Evidence();
-            e.AddHost(new Zone(System.Security.SecurityZone.MyComputer));
+            Evidence evidence = new Evidence();
+            evidence.AddHost(new Zone(System.Security.SecurityZone.MyComputer));
 
-            AppDomainSetup domaininfo = new AppDomainSetup();
+            AppDomainSetup domainSetup = new AppDomainSetup();
             // The new domain uses this domain's base directory so it can load the helper's
             // assembly.
-            domaininfo.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.ToString();
+            domainSetup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
  
-            domain = AppDomain.CreateDomain("VisualizerSigningDomain",e,domaininfo);
+            domain = AppDomain.CreateDomain("VisualizerSigningDomain",evidence,domainSetup);
                 
             // The helper lives in its own AppDomain; calls are marshalled, and results cross back
             // by value.
@@ -104,13 +104,13 @@ namespace Visualizer
 
         public void AddDefinition(string login, string fio, string role, DateTime signBy)
         {
-            helper.AddDefenition(login, fio, role, signBy);
+            helper.AddDefinition(login, fio, role, signBy);
             isDirty = true;
         }
 
         public void AddDefinition(string login, string fio, string role)
         {
-            helper.AddDefenition(login, fio, role);
+            helper.AddDefinition(login, fio, role);
             isDirty = true;
         }
 

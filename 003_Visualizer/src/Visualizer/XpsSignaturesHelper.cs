@@ -21,9 +21,9 @@ namespace Visualizer
         private IXpsFixedDocumentReader fixedDocument;
         private X509Certificate2 certificate;
 
-        public void SetParentWindowHandle(IntPtr? intPtr)
+        public void SetParentWindowHandle(IntPtr? parentWindowHandle)
         {
-            _parentWindowHandle = intPtr;
+            _parentWindowHandle = parentWindowHandle;
         }
 
         private X509Certificate2 Certificate
@@ -66,11 +66,11 @@ namespace Visualizer
             string result = null;
             foreach (XpsDigitalSignature digitalSignature in xpsDocument.Signatures)
             {
-                XpsSignatureDefinition defenitionBy = GetDefenitionBy(digitalSignature.Id);
-                if (defenitionBy != null)
+                XpsSignatureDefinition definition = GetDefinitionBy(digitalSignature.Id);
+                if (definition != null)
                 {
-                    if (XpsWorkflow.IsUserDefinition(defenitionBy, skipLogin)) continue;
-                    var signer = defenitionBy.RequestedSigner;
+                    if (XpsWorkflow.IsUserDefinition(definition, skipLogin)) continue;
+                    var signer = definition.RequestedSigner;
                     // A request without a requested signer falls back to the simple name from the
                     // signing certificate.
                     if (signer == null)
@@ -85,14 +85,14 @@ namespace Visualizer
             return result;
         }
 
-        public void AddDefenition(string login, string fio, string role, DateTime signBy)
+        public void AddDefinition(string login, string fio, string role, DateTime signBy)
         {
-            AddDefenition(login, fio, role, (DateTime?)signBy);
+            AddDefinition(login, fio, role, (DateTime?)signBy);
         }
 
-        public void AddDefenition(string login, string fio, string role)
+        public void AddDefinition(string login, string fio, string role)
         {
-            AddDefenition(login, fio, role, null);
+            AddDefinition(login, fio, role, null);
         }
 
         public void Clear()
@@ -120,13 +120,13 @@ namespace Visualizer
         /// </summary>
         public void SignAs(string login)
         {
-            foreach (XpsSignatureDefinition defenition in fixedDocument.SignatureDefinitions)
+            foreach (XpsSignatureDefinition definition in fixedDocument.SignatureDefinitions)
             {
-                if (!XpsWorkflow.IsUserDefinition(defenition, login))
+                if (!XpsWorkflow.IsUserDefinition(definition, login))
                     continue;
 
                 // SpotId.Value throws if the matching definition has no SpotId.
-                xpsDocument.SignDigitally(Certificate, true, XpsDigSigPartAlteringRestrictions.None, defenition.SpotId.Value);
+                xpsDocument.SignDigitally(Certificate, true, XpsDigSigPartAlteringRestrictions.None, definition.SpotId.Value);
 
                 return;
             }
@@ -153,15 +153,15 @@ namespace Visualizer
             x509Store.Close();
             x509Certificate2Collection = x509Certificate2Collection.Find(X509FindType.FindByTimeValid, DateTime.Now, true);
             x509Certificate2Collection = x509Certificate2Collection.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
-            X509Certificate2Collection x509Certificate2Collection2 = new X509Certificate2Collection();
+            X509Certificate2Collection certificatesWithPrivateKey = new X509Certificate2Collection();
             foreach (var certificate in x509Certificate2Collection)
             {
                 if (certificate.HasPrivateKey)
                 {
-                    x509Certificate2Collection2.Add(certificate);
+                    certificatesWithPrivateKey.Add(certificate);
                 }
             }
-            x509Certificate2Collection = x509Certificate2Collection2;
+            x509Certificate2Collection = certificatesWithPrivateKey;
             if (x509Certificate2Collection.Count == 0)
             {
                 throw new ApplicationException(Resources.NoMatchingCertificate);
@@ -192,24 +192,24 @@ namespace Visualizer
         /// A null signer name or role is stored as an empty string. SpotId comes from the login, so
         /// later lookups by login and by signature Id match through it. Each call commits at once.
         /// </summary>
-        private void AddDefenition(string login, string fio, string role, DateTime? signBy)
+        private void AddDefinition(string login, string fio, string role, DateTime? signBy)
         {
             XpsSignatureDefinition xpsSignatureDefinition = new XpsSignatureDefinition();
-            xpsSignatureDefinition.RequestedSigner = CompareToNull(fio);
+            xpsSignatureDefinition.RequestedSigner = EmptyIfNull(fio);
             xpsSignatureDefinition.SignBy = signBy;
-            xpsSignatureDefinition.Intent = CompareToNull(role);
+            xpsSignatureDefinition.Intent = EmptyIfNull(role);
             xpsSignatureDefinition.SpotId = XpsWorkflow.LoginToGuid_new(login);
             fixedDocument.AddSignatureDefinition(xpsSignatureDefinition);
             fixedDocument.CommitSignatureDefinition();
         }
 
-        private static string CompareToNull(string origin)
+        private static string EmptyIfNull(string origin)
         {
             if (origin == null) return string.Empty;
             return origin;
         }
 
-        private XpsSignatureDefinition GetDefenitionBy(Guid? spotId)
+        private XpsSignatureDefinition GetDefinitionBy(Guid? spotId)
         {
             if (spotId == null) return null;
 
@@ -243,8 +243,7 @@ namespace Visualizer
                     }
 
                 var userDef = XpsWorkflow.IsUserDefinition(def, login);
-                var nfo = new SignatureInfo(def, sign, userDef);
-                list.Add(nfo);
+                list.Add(new SignatureInfo(def, sign, userDef));
             }
 
             return list;
