@@ -187,7 +187,7 @@ namespace Visualizer
                }
 
                // tiles is indexed [column, row].
-               tiles[tileAddress.Left / TileDimension, tileAddress.Top / TileDimension] = canvas;
+               tiles[col, row] = canvas;
 
                SetLeft(canvas, tileAddress.Left / tileAddress.Scale);
                SetTop(canvas, tileAddress.Top / tileAddress.Scale);
@@ -310,16 +310,15 @@ namespace Visualizer
                {
                   if (this.childrenToRemove.Count == 0)
                   {
-                     // Here row walks columns and col walks rows to match the [column, row] indexing.
                      // The bounds are the array's own, since the counts may change meanwhile.
-                     for (int row = 0; row < this.tiles.GetLength(0); row++)
+                     for (int col = 0; col < this.tiles.GetLength(0); col++)
                      {
-                        for (int col = 0; col < this.tiles.GetLength(1); col++)
+                        for (int row = 0; row < this.tiles.GetLength(1); row++)
                         {
-                           var tile = this.tiles[row, col];
+                           var tile = this.tiles[col, row];
 
-                           var visualTop = col * TileDimension;
-                           var visualLeft = row * TileDimension;
+                           var visualTop = row * TileDimension;
+                           var visualLeft = col * TileDimension;
 
                            if (tile == null)
                            {
@@ -334,7 +333,7 @@ namespace Visualizer
                                visualLeft < this.leftOffset - TileDimension * 2)
                            {
                               this.childrenToRemove.Add(tile);
-                              this.tiles[row, col] = null;
+                              this.tiles[col, row] = null;
                            }
                         }
                      }
