@@ -184,8 +184,7 @@ namespace Visualizer
                 pagesHeights.Add(pageHeight);
             }
 
-            double verticalSpace = VerticalPageSpacing;
-            documentHeight += verticalSpace * (pagesHeights.Count - 1);
+            documentHeight += VerticalPageSpacing * (pagesHeights.Count - 1);
 
             RecountCoordinates(rectangles, pagesHeights);
             var list = new List<Rect>();
@@ -215,16 +214,15 @@ namespace Visualizer
             double heightSum = 0;
             for (int i = 0; i < rectangles.Count; i++)
             {
-                List<Rect> rectangle = rectangles[i];
+                List<Rect> pageRectangles = rectangles[i];
 
-                for (int j = 0; j < rectangle.Count; j++)
+                for (int j = 0; j < pageRectangles.Count; j++)
                 {
-                    Rect rect = rectangle[j];
-                    double newY = rect.Y + heightSum + VerticalPageSpacing * i;
-                    rect.Y = newY;
+                    Rect rect = pageRectangles[j];
+                    rect.Y = rect.Y + heightSum + VerticalPageSpacing * i;
 
-                    rectangle.RemoveAt(j);
-                    rectangle.Insert(j, rect);
+                    pageRectangles.RemoveAt(j);
+                    pageRectangles.Insert(j, rect);
                 }
 
                 heightSum += pagesHeights[i];
@@ -339,8 +337,7 @@ namespace Visualizer
             out int fixedPageWidthScaled, out int fixedPageHeightScaled,
             out double zoom)
         {
-            Point location;
-            location = documentPageView.TranslatePoint(new Point(0, 0), this);
+            Point location = documentPageView.TranslatePoint(new Point(0, 0), this);
             UpdateLayout();
 
             // Zoom is a percentage, so 150 becomes 1.5 here.
@@ -591,8 +588,7 @@ namespace Visualizer
                     dist = 0;
                 }
 
-                double opacity = 1 - (dist / max);
-                container.Opacity = opacity;
+                container.Opacity = 1 - (dist / max);
             }
             base.OnMouseMove(e);
         }
@@ -618,8 +614,8 @@ namespace Visualizer
             if (name != "MS.Internal.Documents.DocumentGrid.SetScaleDelegate")
                 return;
 
-            var methodFiled = operationType.GetField("_method", BindingFlags.Instance | BindingFlags.NonPublic);
-            operationMethod = methodFiled.GetValue(e.Operation);
+            var methodField = operationType.GetField("_method", BindingFlags.Instance | BindingFlags.NonPublic);
+            operationMethod = methodField.GetValue(e.Operation);
 
             // The posted delegate's target is checked against this viewer. The hook is attached to
             // the shared dispatcher, so a scale operation from another DocumentViewer could be
@@ -646,7 +642,7 @@ namespace Visualizer
             // and its method becomes SetScaleDelegateOverload. The original argument is kept in
             // operationArgument so the original delegate can be invoked with it later.
             argsField.SetValue(e.Operation, operationMethod);
-            methodFiled.SetValue(e.Operation, new DispatcherOperationCallback(SetScaleDelegateOverload));
+            methodField.SetValue(e.Operation, new DispatcherOperationCallback(SetScaleDelegateOverload));
         }
 
         private object operationArgument;
@@ -672,7 +668,7 @@ namespace Visualizer
 
             object selectionValue = selectionField.GetValue(documentViewerBaseTextEditor);
 
-            var d = (DispatcherOperationCallback)operationMethod;
+            var scaleOperation = (DispatcherOperationCallback)operationMethod;
 
             // The editor's selection is nulled for the duration of the scale call and put back
             // afterwards. It is restored even when the call throws, because the exception is
@@ -699,7 +695,7 @@ namespace Visualizer
 
             try
             {
-                d.Invoke(operationArgument);
+                scaleOperation.Invoke(operationArgument);
             }
             catch
             {
@@ -988,7 +984,7 @@ namespace Visualizer
         private Point lastDragScrollPoint;
 
         /// <summary>
-        /// Value of Forse cursor
+        /// Value of ForceCursor
         /// </summary>
         private object forceCursorValue;
 
@@ -1014,19 +1010,19 @@ namespace Visualizer
         /// </summary>
         protected override void OnPreviewMouseMove(MouseEventArgs e)
         {
-            ScrollViewer v = this.Template.FindName("PART_ContentHost", this) as ScrollViewer;
+            ScrollViewer contentHost = this.Template.FindName("PART_ContentHost", this) as ScrollViewer;
 
-            if (v != null && this.IsMouseCaptured && e.MiddleButton == MouseButtonState.Pressed)
+            if (contentHost != null && this.IsMouseCaptured && e.MiddleButton == MouseButtonState.Pressed)
             {
                 Point currentScrollPoint = e.GetPosition(this);
 
                 // Dragging moves the content with the mouse. The offset changes opposite to the
                 // mouse movement, and the anchor point is updated on each move.
-                v.ScrollToHorizontalOffset(
-                    v.HorizontalOffset - currentScrollPoint.X + lastDragScrollPoint.X);
+                contentHost.ScrollToHorizontalOffset(
+                    contentHost.HorizontalOffset - currentScrollPoint.X + lastDragScrollPoint.X);
 
-                v.ScrollToVerticalOffset(
-                    v.VerticalOffset - currentScrollPoint.Y + lastDragScrollPoint.Y);
+                contentHost.ScrollToVerticalOffset(
+                    contentHost.VerticalOffset - currentScrollPoint.Y + lastDragScrollPoint.Y);
 
                 lastDragScrollPoint = currentScrollPoint;
             }
