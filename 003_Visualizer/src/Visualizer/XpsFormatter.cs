@@ -21,8 +21,8 @@ namespace Visualizer
 
             // The source is copied to a temporary file first and read from there, so the source
             // file itself is never opened. The copy is deleted afterwards.
-            string temp_file = System.IO.Path.GetTempFileName();
-            File.Copy(filename, temp_file, true);
+            string sourceCopy = System.IO.Path.GetTempFileName();
+            File.Copy(filename, sourceCopy, true);
             try
             {
                 // A scratch file of this call in the temp folder holds each rewritten page before
@@ -31,48 +31,48 @@ namespace Visualizer
                 File.Create(xmlFileName).Close();
                 xmlFile = new FileInfo(xmlFileName);
 
-                string temp_dest_file_name = Path.GetFullPath(temp_file);
-                XpsWorkflow.CopyFile(temp_dest_file_name, destFileName);
+                string sourceCopyPath = Path.GetFullPath(sourceCopy);
+                XpsWorkflow.CopyFile(sourceCopyPath, destFileName);
 
-                packIn = System.IO.Packaging.Package.Open(temp_dest_file_name, FileMode.Open, FileAccess.Read, FileShare.Read);
+                packIn = System.IO.Packaging.Package.Open(sourceCopyPath, FileMode.Open, FileAccess.Read, FileShare.Read);
                 packOut = System.IO.Packaging.Package.Open(destFileName, FileMode.OpenOrCreate);
 
-                System.IO.Packaging.PackagePartCollection parts1 = packIn.GetParts();
-                System.IO.Packaging.PackagePartCollection parts2 = packOut.GetParts();
+                System.IO.Packaging.PackagePartCollection partsIn = packIn.GetParts();
+                System.IO.Packaging.PackagePartCollection partsOut = packOut.GetParts();
 
-                IEnumerator<System.IO.Packaging.PackagePart> parts1Enumerator = parts1.GetEnumerator();
-                IEnumerator<System.IO.Packaging.PackagePart> parts2Enumerator = parts2.GetEnumerator();
+                IEnumerator<System.IO.Packaging.PackagePart> partsInEnumerator = partsIn.GetEnumerator();
+                IEnumerator<System.IO.Packaging.PackagePart> partsOutEnumerator = partsOut.GetEnumerator();
 
                 // The two part lists are walked in step, so the copy must list its parts in the
                 // same order as the source for each page to land in the right output part.
-                while (parts1Enumerator.MoveNext())
+                while (partsInEnumerator.MoveNext())
                 {
-                    parts2Enumerator.MoveNext();
+                    partsOutEnumerator.MoveNext();
 
-                    System.IO.Packaging.PackagePart p1 = parts1Enumerator.Current;
-                    if (p1.ContentType == "application/vnd.ms-package.xps-fixedpage+xml")
+                    System.IO.Packaging.PackagePart partIn = partsInEnumerator.Current;
+                    if (partIn.ContentType == "application/vnd.ms-package.xps-fixedpage+xml")
                     {
-                        System.IO.Packaging.PackagePart p2 = parts2Enumerator.Current;
+                        System.IO.Packaging.PackagePart partOut = partsOutEnumerator.Current;
                         // FileMode.Create empties the output part before the rewritten page is
                         // written into it.
-                        using (Stream st = p2.GetStream(FileMode.Create))
+                        using (Stream outputStream = partOut.GetStream(FileMode.Create))
                         {
-                            XmlReader rd = XmlReader.Create(p1.GetStream());
-                            FileStream fileWr = xmlFile.Create();
-                            XmlWriter wr = XmlWriter.Create(fileWr);
+                            XmlReader pageReader = XmlReader.Create(partIn.GetStream());
+                            FileStream scratchOutput = xmlFile.Create();
+                            XmlWriter pageWriter = XmlWriter.Create(scratchOutput);
 
-                            DeletePictures(rd, wr);
+                            DeletePictures(pageReader, pageWriter);
 
-                            rd.Close();
-                            wr.Flush();
-                            wr.Close();
-                            fileWr.Flush();
-                            fileWr.Close();
+                            pageReader.Close();
+                            pageWriter.Flush();
+                            pageWriter.Close();
+                            scratchOutput.Flush();
+                            scratchOutput.Close();
 
-                            FileStream fileRd = xmlFile.Open(FileMode.Open);
+                            FileStream scratchInput = xmlFile.Open(FileMode.Open);
                             
-                            XpsWorkflow.CopyStream(fileRd, st);
-                            fileRd.Close();
+                            XpsWorkflow.CopyStream(scratchInput, outputStream);
+                            scratchInput.Close();
                         }
                     }
                 }
@@ -90,7 +90,7 @@ namespace Visualizer
                     xmlFile.Delete();
                 if (packIn != null)
                     packIn.Close();
-                TempFileCleaner.ScheduleDeletion(temp_file);
+                TempFileCleaner.ScheduleDeletion(sourceCopy);
                 if (packOut != null)
                     packOut.Close();
             }
