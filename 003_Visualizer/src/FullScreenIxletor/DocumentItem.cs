@@ -11,12 +11,12 @@ namespace FullScreenIxletor
         /// <summary>
         /// Defines the PathProperty
         /// </summary>
-        public static readonly DependencyProperty PathProperty = DependencyProperty.Register("Path", typeof(string), typeof(DocumentItem), new UIPropertyMetadata((PropertyChangedCallback)null));
+        public static readonly DependencyProperty PathProperty = DependencyProperty.Register("Path", typeof(string), typeof(DocumentItem), new UIPropertyMetadata(null));
 
         /// <summary>
         /// Defines the ThumbnailProperty
         /// </summary>
-        public static readonly DependencyProperty ThumbnailProperty = DependencyProperty.Register("Thumbnail", typeof(BitmapSource), typeof(DocumentItem), new UIPropertyMetadata((PropertyChangedCallback)null));
+        public static readonly DependencyProperty ThumbnailProperty = DependencyProperty.Register("Thumbnail", typeof(BitmapSource), typeof(DocumentItem), new UIPropertyMetadata(null));
 
         /// <summary>
         /// Defines the NameProperty
