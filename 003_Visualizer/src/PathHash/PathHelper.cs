@@ -225,13 +225,13 @@ namespace PathHash
             }
         }
 
-        public static DiffResultSpan[] GetDifferents (string text1, string text2)
+        public static DiffResultSpan[] GetDifferents (string sourceText, string destinationText)
         {
-            var data1 = new DiffList_CharData(text1);
-            var data2 = new DiffList_CharData(text2);
+            var source = new DiffList_CharData(sourceText);
+            var destination = new DiffList_CharData(destinationText);
 
             var diffEngine = new DiffEngine();
-            diffEngine.ProcessDiff(data1, data2, DiffEngineLevel.SlowPerfect);
+            diffEngine.ProcessDiff(source, destination, DiffEngineLevel.SlowPerfect);
             ArrayList diffReport = diffEngine.DiffReport();
 
             return diffReport.Cast<DiffResultSpan>().Where(diff => diff.Status != DiffResultSpanStatus.NoChange).ToArray();
