@@ -219,7 +219,7 @@ namespace Visualizer
                 for (int j = 0; j < pageRectangles.Count; j++)
                 {
                     Rect rect = pageRectangles[j];
-                    rect.Y = rect.Y + heightSum + VerticalPageSpacing * i;
+                    rect.Y += heightSum + VerticalPageSpacing * i;
 
                     pageRectangles.RemoveAt(j);
                     pageRectangles.Insert(j, rect);
